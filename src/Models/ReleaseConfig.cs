@@ -1,0 +1,10 @@
+namespace GarraRex.Models;
+
+/// <summary>
+/// Holds the system the application runs against; GetRabat reads it.
+/// </summary>
+public class ReleaseConfig
+{
+    public static AbfSystem? CurrentSystem;
+
+}
