@@ -23,6 +23,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Product = Develope.Shop.Models.Product;
 using ProductVariant = GarraRex.Models.Contents.ProductVariant;
+using Tree = Develope.WebModules.Models.Tree;
 
 namespace GarraRex.Components
 {

@@ -339,7 +339,7 @@ namespace GarraRex.Components {
 				__builder2.CloseElement();
 				__builder2.AddMarkupContent(63, "\r\n\r\n            ");
 				__builder2.OpenElement(64, "div");
-				__builder2.AddAttribute(65, "class", "item-stock " + productService.StockClass(product));
+				__builder2.AddAttribute(65, "class", "item-stock " + productService.StockClass(product, null));
 				__builder2.AddContent(66, productService.IsInStockText(product, null, site.FullName));
 				__builder2.CloseElement();
 				__builder2.AddMarkupContent(67, "\r\n\r\n            ");

@@ -5,12 +5,9 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.EntityFrameworkCore;
 
-using GarraRex.Repository;
-using GarraRex.Models.Editace;
 
 namespace GarraRex.Components
 {
-    using GarraRex.Translations;
 
     public class DevTree : Develope.WebModules.Components.DevTree
     {

@@ -7,7 +7,6 @@ using Develope.Sites.Models;
 using System.Threading.Tasks;
 using Develope.WebModules.Implementations;
 using Blazorise;
-using GarraRex.Translations;
 using Develope.Membership.Models;
 using System.Security.Claims;
 

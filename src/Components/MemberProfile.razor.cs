@@ -17,6 +17,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using OrderDeliveryService = GarraRex.Services.OrderDeliveryService;
 
 namespace GarraRex.Components;
 
@@ -497,13 +498,11 @@ public class MemberProfile : FrontComponentBase
                         __builder2.AddMarkupContent(42, "\r\n                        ");
                         __builder2.AddContent(43, RenderField((global::System.Linq.Expressions.Expression<global::System.Func<global::GarraRex.Models.Contents.CustomMembershipUser, object>>)(m => m.Address.PostCode), "PSČ:", "postcode", "address-"));
                         __builder2.AddMarkupContent(44, "\r\n\r\n                        ");
-                        // The last three fields reuse the name "postcode". Names are passed as
-                        // given.
-                        __builder2.AddContent(45, RenderField((global::System.Linq.Expressions.Expression<global::System.Func<global::GarraRex.Models.Contents.CustomMembershipUser, object>>)(m => m.Address.Company), "Firma:", "postcode", "address-"));
+                        __builder2.AddContent(45, RenderField((global::System.Linq.Expressions.Expression<global::System.Func<global::GarraRex.Models.Contents.CustomMembershipUser, object>>)(m => m.Address.Company), "Firma:", "company", "address-"));
                         __builder2.AddMarkupContent(46, "\r\n                        ");
-                        __builder2.AddContent(47, RenderField((global::System.Linq.Expressions.Expression<global::System.Func<global::GarraRex.Models.Contents.CustomMembershipUser, object>>)(m => m.IC), "IČ:", "postcode", "address-"));
+                        __builder2.AddContent(47, RenderField((global::System.Linq.Expressions.Expression<global::System.Func<global::GarraRex.Models.Contents.CustomMembershipUser, object>>)(m => m.IC), "IČ:", "ic", "address-"));
                         __builder2.AddMarkupContent(48, "\r\n                        ");
-                        __builder2.AddContent(49, RenderField((global::System.Linq.Expressions.Expression<global::System.Func<global::GarraRex.Models.Contents.CustomMembershipUser, object>>)(m => m.DIC), "DIČ:", "postcode", "address-"));
+                        __builder2.AddContent(49, RenderField((global::System.Linq.Expressions.Expression<global::System.Func<global::GarraRex.Models.Contents.CustomMembershipUser, object>>)(m => m.DIC), "DIČ:", "dic", "address-"));
                     }));
                     __builder.CloseComponent();
                     __builder.AddMarkupContent(50, "\r\n\r\n                    ");

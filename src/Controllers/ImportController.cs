@@ -27,7 +27,7 @@ namespace GarraRex.Controllers
 
         public Task<IActionResult> ImportAbfNorririx()
         {
-            return this.import(AbfSystem.Norririx);
+            return this.import(AbfSystem.Vlackovna);
         }
 
         private async Task<IActionResult> import(AbfSystem abfSystem)

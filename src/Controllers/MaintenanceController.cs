@@ -43,7 +43,7 @@ namespace GarraRex.Controllers
         public async Task<ActionResult> CheckMissingImagesNorririx()
         {
             var abfPath = ImportExportBase.GetAbfDirectory(hostingEnvironment);
-            await this.maintenanceService.CheckMissingImages(abfPath, Models.AbfSystem.Norririx);
+            await this.maintenanceService.CheckMissingImages(abfPath, Models.AbfSystem.Vlackovna);
             var sb = new StringBuilder();
             maintenanceService.CreateWebLog(sb);
 

@@ -1,18 +1,15 @@
 using Develope.BlazorAdmin;
 using Develope.Contents;
 using Develope.Core.Helpers;
-using Develope.Environment;
 using Develope.Extensions;
 using Develope.Helpers;
 using Develope.Shop.Models;
 using Develope.Shop.Services;
 using Develope.Web.Helpers;
 using GarraRex.Extensions;
-using GarraRex.Helpers;
 using GarraRex.Models;
 using GarraRex.Models.Contents;
 using GarraRex.Models.Export;
-using GarraRex.Models.Shop;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.EntityFrameworkCore;
 using NUglify.Helpers;
@@ -22,6 +19,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
+using Product = GarraRex.Models.Contents.Product;
+using ProductVariant = GarraRex.Models.Contents.ProductVariant;
 
 namespace GarraRex.Services
 {

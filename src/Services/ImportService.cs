@@ -28,6 +28,12 @@ using Develope.Shop.Configs;
 using Develope.Helpers.Extension;
 using System.IO;
 using System.Xml.Serialization;
+using Product = GarraRex.Models.Contents.Product;
+using ProductVariant = GarraRex.Models.Contents.ProductVariant;
+using ProductPrice = GarraRex.Models.Contents.ProductPrice;
+using Tree = GarraRex.Models.Contents.Tree;
+using Parameter = GarraRex.Models.Contents.Parameter;
+using ParameterValue = GarraRex.Models.Contents.ParameterValue;
 
 namespace GarraRex.Services
 {

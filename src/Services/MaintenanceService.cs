@@ -3,9 +3,9 @@ using Develope.WebModules.Models;
 using GarraRex.Models;
 using GarraRex.Models.Contents;
 using GarraRex.Models.Import;
-using GarraRex.Models.Orders;
 
 using System.Text;
+using Tree = GarraRex.Models.Contents.Tree;
 
 namespace GarraRex.Services
 {
@@ -61,6 +61,39 @@ namespace GarraRex.Services
 				// already existed or the image is still in use, so each listed file is processed
 				// once.
 				source.Delete();
+			}
+		}
+
+		/// <summary>
+		/// Reports, as warnings, each image named in the system's imported ABF files (those in
+		/// data_in_&lt;system&gt;/bak) that is neither in abf3/foto nor already under /files/shop-images.
+		/// </summary>
+		public async Task CheckMissingImages(string abfPath, AbfSystem system)
+		{
+			this.abfPath = abfPath;
+			var bak = Path.Combine(abfPath, $"data_in_{getDirSuffix(system)}", "bak");
+			// processFiles moves what it reads, so it reads copies of the imported files.
+			var tmp = Directory.CreateTempSubdirectory("abf-images").FullName;
+			try
+			{
+				foreach (var file in Directory.Exists(bak) ? Directory.GetFiles(bak, "*.xml") : new string[0])
+					File.Copy(file, Path.Combine(tmp, Path.GetFileName(file)));
+
+				var images = (await getAllXmlItems<Cenik>(tmp, "cenik")).Values.SelectMany(it => it.Cenik_row).SelectMany(it => new[] { it.Obrazek, it.Obrazek2, it.Obrazek3 })
+					.Concat((await getAllXmlItems<Cenik_p>(tmp, "cenik_p")).Values.SelectMany(it => it.Cenik_p_row).SelectMany(it => new[] { it.Obrazek, it.Obrazek2, it.Obrazek3 }))
+					.Concat((await getAllXmlItems<Skupiny>(tmp, "skupiny")).Values.SelectMany(it => it.Skupiny_row).Select(it => it.Obrazek))
+					.Concat((await getAllXmlItems<Dalsiobr>(tmp, "dalsiobr")).Values.SelectMany(it => it.Dalsiobr_row).SelectMany(o => new[] { o.O1, o.O2, o.O3, o.O4, o.O5, o.O6, o.O7, o.O8, o.O9, o.O10, o.O11, o.O12, o.O13, o.O14, o.O15, o.O16, o.O17, o.O18, o.O19, o.O20 }));
+
+				var shopImages = new DirectoryInfo(Develope.Environment.Current.MapVirtualPath("/files/shop-images"));
+				foreach (var image in images.Where(it => !string.IsNullOrWhiteSpace(it)).Distinct())
+				{
+					if (!File.Exists(Path.Combine(abfPath, "foto", image)) && !(shopImages.Exists && shopImages.EnumerateFiles(image, SearchOption.AllDirectories).Any()))
+						Warnings.AppendLine($"Chybí obrázek '{image}'");
+				}
+			}
+			finally
+			{
+				Directory.Delete(tmp, true);
 			}
 		}
 

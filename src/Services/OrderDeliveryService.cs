@@ -13,6 +13,7 @@ using Microsoft.AspNetCore.Http;
 
 
 using Product = GarraRex.Models.Contents.Product;
+using OrderConfig = GarraRex.Models.OrderConfig;
 
 namespace GarraRex.Services
 {
@@ -88,7 +89,7 @@ namespace GarraRex.Services
 					deliveries = deliveries.Where(it => it.Id == (int)Deliveries.Mimo_EU).ToList();
 					// Outside the EU only the one delivery remains, limited to foreign transfer
 					// payment.
-					deliveries.First().Payments = deliveries.First().Payments!.Where(it => it.PaymentId == (int)Payments.Prevodem_z_ciziny).ToList();
+					deliveries.First().Payments = deliveries.First().Payments!.Where(it => it.PaymentId == (int)Payments.Prevodem).ToList();
 				}
 			}
 			else

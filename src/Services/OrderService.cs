@@ -239,7 +239,7 @@ namespace GarraRex.Services
             if (orderState == OrderState_Abf)
             {
                 order = getOrderFromDB(order);
-                exportService.ExportOrder(this, order);
+                exportService.ExportOrder(this, order, (CustomMembershipUser)(string.IsNullOrEmpty(order.MemberUUID) ? null : membershipService.GetUser(order.MemberUUID)));
             }
             if (orderState == OrderState_Paid)
             {

@@ -4,8 +4,6 @@ using Develope;
 using Develope.Contents;
 using Develope.Contents.CMS;
 using Develope.Helpers;
-using GarraRex.Facades;
-using GarraRex.Helpers;
 using GarraRex.Models;
 using GarraRex.Models.Contents;
 using Microsoft.AspNetCore.Components;
@@ -72,7 +70,7 @@ namespace GarraRex.Services;
             // with Availability set.
             AvailabilityEnum availability = (AvailabilityEnum)(variant?.Availability ?? product.Availability).GetValueOrDefault();
             
-            return availability == AvailabilityEnum.Available;
+            return availability == AvailabilityEnum.Instock;
         }
 
         public string StockClass(Product? product, ProductVariant? variant)
@@ -282,7 +280,7 @@ namespace GarraRex.Services;
 
         /// <summary>
         /// Retail discount as a fraction: 5 % for logged-in ordinary customers, none for anonymous
-        /// users, dealers 1–4 or the abf3 system.
+        /// users, dealers 1–4 or the Vlackovna system.
         /// </summary>
         public decimal GetRabat(CustomMembershipUser? user, string? currency)
         {
@@ -290,7 +288,7 @@ namespace GarraRex.Services;
                 return 0;
 
             // Throws if CurrentSystem has not been set.
-            if (ReleaseConfig.CurrentSystem.Value == AbfSystem.abf3)
+            if (ReleaseConfig.CurrentSystem.Value == AbfSystem.Vlackovna)
                 return 0m;
 
             return 0.05M;

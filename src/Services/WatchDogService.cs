@@ -6,7 +6,6 @@ using Develope.Web.Config;
 using Develope.Web.Services;
 using Develope.WebModules.Configs;
 using GarraRex.Controllers;
-using GarraRex.Helpers;
 using GarraRex.Models;
 using GarraRex.Models.Contents;
 using Microsoft.AspNetCore.Components;

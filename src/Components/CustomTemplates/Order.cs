@@ -740,7 +740,7 @@ namespace GarraRex.Components.CustomTemplates
 
                 // A null model, a Czech Republic delivery or an empty DeliveryLocation gives an
                 // empty fragment rather than null, so the caller can always render the result.
-                if (customModel == null || customModel.LocationType == DeliveryLocationType.CzechRepublic || string.IsNullOrEmpty(customModel.DeliveryLocation))
+                if (customModel == null || customModel.LocationType == DeliveryLocationType.Czech || string.IsNullOrEmpty(customModel.DeliveryLocation))
                 {
                     return __builder2 =>
                     {

@@ -33,7 +33,7 @@ namespace GarraRex.Components.CustomTemplates
         [Inject]
         private PaymentService paymentService { get; set; }
 
-        private Order order;
+        private Develope.Shop.Models.Order order;
 
         private string payUrl;        
 
@@ -136,7 +136,7 @@ namespace GarraRex.Components.CustomTemplates
             {
                 // The context lives only inside this block, so Items is included eagerly; lazy
                 // loading after disposal would fail.
-                order = db.Set<Order>().Include(it => it.Items).Where(it => it.UUID == OrderUUID).FirstOrDefault();
+                order = db.Set<Develope.Shop.Models.Order>().Include(it => it.Items).Where(it => it.UUID == OrderUUID).FirstOrDefault();
             }
 
             // The payment step runs only after the order is loaded, because it needs

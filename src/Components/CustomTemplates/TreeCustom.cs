@@ -134,7 +134,7 @@ namespace GarraRex.Components.CustomTemplates
         /// Renders one category as a li with its image and title, then recurses into its children,
         /// so the whole branch below it is fetched and drawn.
         /// </summary>
-        private RenderFragment renderSubtreeItem(DevTree comp, Tree item)
+        private RenderFragment renderSubtreeItem(Develope.WebModules.Components.DevTree comp, Tree item)
         {
             var model = comp.Model;
             var data = comp.GetSubItems(item);
@@ -190,7 +190,7 @@ namespace GarraRex.Components.CustomTemplates
         /// </summary>
         public RenderFragment<TreeModel> TemplateContentRender(FrontComponentBase component)
         {
-            var comp = (DevTree)component;
+            var comp = (Develope.WebModules.Components.DevTree)component;
             // Root items are read once when the template is created, not on every render.
             var rootItems = comp.GetSubItems(null);
 
@@ -225,7 +225,7 @@ namespace GarraRex.Components.CustomTemplates
         /// Same recursion as renderSubtreeItem, but without images, for the compact navigation
         /// tree.
         /// </summary>
-        private RenderFragment renderTreeItem(DevTree comp, Tree item)
+        private RenderFragment renderTreeItem(Develope.WebModules.Components.DevTree comp, Tree item)
         {
             var data = comp.GetSubItems(item);
             string title = TranslationHelper.GetTranslated<string, Tree>(item, it => it.Title, comp.RequestInfo?.GetSite()?.Language);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
 using Develope.Contents;
+using ForeignKeyAttribute = Develope.Contents.ForeignKeyAttribute;
 using Develope.Shop.Models;
 
 namespace GarraRex.Models.Contents

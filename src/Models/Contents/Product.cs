@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Develope.WebModules.Models;
 using GarraRex.Controllers;
-using GarraRex.Models.Enums;
 using GarraRex.Services;
 using Develope.Contents;
 using Develope.Web.SmartContents;

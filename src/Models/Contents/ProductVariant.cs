@@ -1,6 +1,5 @@
 using Develope.Contents;
 using Develope.WebModules.Models;
-using GarraRex.Models.Enums;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace GarraRex.Models.Contents
