@@ -162,13 +162,11 @@ namespace GarraRex.Services
                         {
                             sw.WriteLine($"{DateTime.Now:dd.MM.yyyy HH:mm:ss} - ERROR: {ex.Message}");
                             sw.WriteLine("-----------------------------------------------------------------------");
-                            // The whole inner-exception chain is written; the loop leaves `ex`
-                            // null afterwards, so `ex` cannot be used after this point.
-                            while (ex != null)
+                            // The whole inner-exception chain is written.
+                            for (var inner = ex; inner != null; inner = inner.InnerException)
                             {
-                                sw.WriteLine($"Exception: {ex.GetType().FullName}: {ex.Message} - ");
-                                sw.WriteLine(ex.StackTrace ?? "");
-                                ex = ex.InnerException;
+                                sw.WriteLine($"Exception: {inner.GetType().FullName}: {inner.Message} - ");
+                                sw.WriteLine(inner.StackTrace ?? "");
                             }
                         }
                         sw.WriteLine("Warnings");
@@ -181,8 +179,6 @@ namespace GarraRex.Services
                     }
 
 
-                    // Because the loop above consumes `ex`, this branch does not run after a
-                    // logged failure.
                     if (ex != null)
                     {
                         var mailConfig = new MailConfig()
@@ -239,9 +235,7 @@ namespace GarraRex.Services
                     var tree = ctx.Set<Tree>().Where(it => it.ImportId == item.Skupina.Trim()).FirstOrDefault();
                     if (tree == null && !isDelete(item.Zmena))
                     {
-                        // ImportId is stored untrimmed here, although the lookup above compares
-                        // against the trimmed value.
-                        tree = new Tree() { Repository = repositoryName, FolderName = "Trees~katalog-category", ImportId = item.Skupina };
+                        tree = new Tree() { Repository = repositoryName, FolderName = "Trees~katalog-category", ImportId = item.Skupina.Trim() };
 
                         // Skupina must parse as an int; a non-numeric id throws and aborts the
                         // whole import.
@@ -268,7 +262,7 @@ namespace GarraRex.Services
                     {
                         updateTree(item, tree);
                         ctx.Save(tree);
-                        allTrees.SetValue(item.Skupina, tree.UUID);
+                        allTrees.SetValue(item.Skupina.Trim(), tree.UUID);
                         imported++;
                     }
                 }
@@ -640,9 +634,9 @@ namespace GarraRex.Services
 
             var actionPrice = prices.FirstOrDefault(it => it.Dealer == -2);
 
-            // A promotion price exists only while its end date is in the future. An expired or
-            // missing end date removes the stored row.
-            if (item.Akce_m_do.HasValue && item.Akce_m_do.Value > DateTime.Now)
+            // A promotion price exists until the end of its end date. An expired or missing end
+            // date removes the stored row.
+            if (item.Akce_m_do.HasValue && item.Akce_m_do.Value.AddDays(1) > DateTime.Now)
             {
                 if (actionPrice == null)
                     actionPrice = new PriceList() { Repository = parentProduct.Repository, FolderName = parentProduct.FolderName + "~Prices", ProductUUID = parentProduct.UUID, VariantUUID = variantUUID, Dealer = -2 };
@@ -657,7 +651,7 @@ namespace GarraRex.Services
 
             actionPrice = prices.FirstOrDefault(it => it.Dealer == -1);
 
-            if (item.Akce_do.HasValue && item.Akce_do.Value > DateTime.Now)
+            if (item.Akce_do.HasValue && item.Akce_do.Value.AddDays(1) > DateTime.Now)
             {
                 if (actionPrice == null)
                     actionPrice = new PriceList() { Repository = parentProduct.Repository, FolderName = parentProduct.FolderName + "~Prices", ProductUUID = parentProduct.UUID, VariantUUID = variantUUID, Dealer = -1 };
@@ -706,16 +700,16 @@ namespace GarraRex.Services
                     // Related links are identified by the product pair. The row's title is taken
                     // only when the link is created.
                     var tree = ctx.Set<RelatedProduct>().Where(it => it.ProductUUID == product.UUID && it.RelatedProductUUID == productR.UUID).FirstOrDefault();
-                    if (tree == null)
+                    if (tree == null && !isDelete(item.Zmena))
                     {
                         tree = new RelatedProduct { Repository = repositoryName, FolderName = "Products~katalog~RelatedProducts", ProductUUID = product.UUID, RelatedProductUUID = productR.UUID, Title = item.Nazev };
                     }
 
-                    // When a delete row has no existing link, the code removes a newly created
-                    // entity that was never saved.
+                    // A delete row removes only a link that exists.
                     if (isDelete(item.Zmena))
                     {
-                        ctx.DbContext.Remove(tree);
+                        if (tree != null)
+                            ctx.DbContext.Remove(tree);
                     }
                     else
                     {
@@ -1210,6 +1204,7 @@ namespace GarraRex.Services
                         if (price != null)
                         {
                             ctx.DbContext.Remove(price);
+                            ctx.DbContext.SaveChanges();
                         }
                         continue;
                     }

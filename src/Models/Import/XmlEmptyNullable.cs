@@ -35,6 +35,14 @@ namespace GarraRex.Models.Import
 		/// </summary>
 		public void ReadXml(XmlReader reader)
 		{
+			// A self-closing element has no closing tag to consume.
+			if (reader.IsEmptyElement)
+			{
+				hasValue = false;
+				reader.Read();
+				return;
+			}
+
 			var content = reader.ReadString();
 			if (string.IsNullOrEmpty(content))
 			{

@@ -42,7 +42,6 @@ namespace Develope.Contents
             this.repositoryName = repositoryName ?? "base";
             // navigations share UUID columns across tables (ParentUUID), so SQLite does not enforce them
             connection = new SqliteConnection(new SqliteConnectionStringBuilder(ConnectionString) { ForeignKeys = false }.ToString());
-            connection.CreateFunction("isnull", (object a, object b) => a is null or DBNull ? b : a);
         }
 
         public static RepositoryDbContext Create(string repositoryName = "base") => new RepositoryDbContext(repositoryName);
@@ -113,13 +112,26 @@ namespace Develope.Contents
             SaveChanges();
         }
 
+        /// <summary>Loads the one-to-many lists ([ForeignKey(IsSingle = false)]) of the tracked contents that the query left unloaded.</summary>
+        public void LoadLists(IEnumerable<object> contents)
+        {
+            foreach (var content in contents)
+            {
+                var entry = Entry(content);
+                if (entry.State == EntityState.Detached) continue;
+                foreach (var list in entry.Collections.Where(it => !it.IsLoaded && it.CurrentValue == null))
+                    list.Load();
+            }
+        }
+
         /// <summary>UUIDs of the contents linked to the category.</summary>
         public IQueryable<string> GetCategoryContents(string categoryUUID, string categoryName)
             => Set<ContentCategory>().Where(it => it.CategoryUUID == categoryUUID && it.CategoryName == categoryName).Select(it => it.ContentUUID);
 
-        /// <summary>Runs raw SQL and maps each row.</summary>
+        /// <summary>Runs raw SQL (its T-SQL isnull(a, b) as SQLite's ifnull) and maps each row.</summary>
         public List<T> GetQuery<T>(string sql, Func<DbDataReader, T> map)
         {
+            sql = System.Text.RegularExpressions.Regex.Replace(sql, @"\bisnull\s*\(", "ifnull(", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             var conn = Database.GetDbConnection();
             if (conn.State != System.Data.ConnectionState.Open) conn.Open();
             using var cmd = conn.CreateCommand();

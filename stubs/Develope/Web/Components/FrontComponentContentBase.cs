@@ -44,12 +44,12 @@ namespace Develope.Web.Components
         {
             initConfig();
             await base.OnInitializedAsync();
-            if (loadDataOnInit) await getData();
+            if (loadDataOnInit) Data = await getData();
         }
 
         public override async Task Reload()
         {
-            await getData();
+            Data = await getData();
             await InvokeAsync(StateHasChanged);
         }
 
@@ -104,6 +104,7 @@ namespace Develope.Web.Components
             query = CustomDataSort != null ? CustomDataSort(ctx, query) : defaultSort(query);
             var index = pageIndex ?? rawUrl.GetParam<int>(Config.PageParamName ?? "page", 0);
             Data = new PagedList<TContent>(query, Math.Max(index, 0), Config.PageSize);
+            ctx.LoadLists(Data);
             return await Task.FromResult(Data);
         }
 
@@ -117,6 +118,7 @@ namespace Develope.Web.Components
             var item = QueryHelper.WhereEquals(query, nameof(ContentBase.UUID), key).FirstOrDefault();
             if (item == null && typeof(TContent).GetProperty("Code")?.PropertyType == typeof(string))
                 item = QueryHelper.WhereEquals(query, "Code", key).FirstOrDefault();
+            if (item != null) ctx.LoadLists(new[] { item });
             return item;
         }
 

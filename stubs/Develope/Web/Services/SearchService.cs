@@ -28,7 +28,7 @@ namespace Develope.Web.Services
             var pattern = "%" + term.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_") + "%";
 
             using var ctx = RepositoryDbContext.Create(repository);
-            IQueryable<T> query = ctx.Set<T>().AsNoTracking();
+            IQueryable<T> query = ctx.Set<T>();
             var it = Expression.Parameter(typeof(T), "it");
             Expression match = null;
             var like = typeof(DbFunctionsExtensions).GetMethod(nameof(DbFunctionsExtensions.Like),
@@ -51,7 +51,9 @@ namespace Develope.Web.Services
             query = query.Where(Expression.Lambda<Func<T, bool>>(match, it));
             query = QueryHelper.WherePublished(query);
             query = QueryHelper.OrderByProperty(query, typeof(T).GetProperty("Title") != null ? "Title" : "UtcCreationDate");
-            return new PagedList<T>(query, Math.Max(page, 0), size);
+            var result = new PagedList<T>(query, Math.Max(page, 0), size);
+            ctx.LoadLists(result);
+            return result;
         }
     }
 }
