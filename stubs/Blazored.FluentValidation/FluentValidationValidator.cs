@@ -23,7 +23,7 @@ namespace Blazored.FluentValidation
 
         [Inject] IServiceProvider ServiceProvider { get; set; }
 
-        /// <summary>The validator to use. When null, IValidator&lt;ModelType&gt; is taken from DI.</summary>
+        /// <summary>The validator to use. When null, IValidator&lt;ModelType&gt; is taken from DI (none there: the model is not checked).</summary>
         [Parameter] public IValidator Validator { get; set; }
 
         /// <summary>Accepted for the callers; this stand-in never scans assemblies, it only uses
@@ -56,7 +56,10 @@ namespace Blazored.FluentValidation
         {
             if (attached == null)
                 return false;
-            var result = await GetValidator().ValidateAsync(NewContext());
+            var validator = GetValidator();
+            if (validator == null)
+                return true;
+            var result = await validator.ValidateAsync(NewContext());
             store.Clear();
             AddErrors(result, null);
             attached.NotifyValidationStateChanged();
@@ -66,7 +69,8 @@ namespace Blazored.FluentValidation
         void OnValidationRequested(object sender, ValidationRequestedEventArgs e)
         {
             store.Clear();
-            AddErrors(GetValidator().Validate(NewContext()), null);
+            if (GetValidator() is { } validator)
+                AddErrors(validator.Validate(NewContext()), null);
             attached.NotifyValidationStateChanged();
         }
 
@@ -75,20 +79,16 @@ namespace Blazored.FluentValidation
             // The whole model is validated, but only the changed field's messages are replaced,
             // so untouched fields do not light up while the user types.
             store.Clear(e.FieldIdentifier);
-            AddErrors(GetValidator().Validate(NewContext()), e.FieldIdentifier);
+            if (GetValidator() is { } validator)
+                AddErrors(validator.Validate(NewContext()), e.FieldIdentifier);
             attached.NotifyValidationStateChanged();
         }
 
         IValidationContext NewContext() => new ValidationContext<object>(attached.Model);
 
+        /// <summary>The given validator, else IValidator&lt;ModelType&gt; from DI; none (nothing to check) when neither exists.</summary>
         IValidator GetValidator()
-        {
-            if (Validator != null)
-                return Validator;
-            var type = typeof(IValidator<>).MakeGenericType(attached.Model.GetType());
-            return ServiceProvider.GetService(type) as IValidator
-                ?? throw new InvalidOperationException($"No validator given and no {type} is registered in DI.");
-        }
+            => Validator ?? ServiceProvider.GetService(typeof(IValidator<>).MakeGenericType(attached.Model.GetType())) as IValidator;
 
         /// <summary>Adds the errors to the store; with onlyField, only the errors for that field.</summary>
         void AddErrors(ValidationResult result, FieldIdentifier? onlyField)

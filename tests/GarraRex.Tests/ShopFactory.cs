@@ -5,7 +5,7 @@ namespace GarraRex.Tests;
 
 /// <summary>
 /// The shop as it starts, on a temporary copy of its content root (src/ with App_Data) and an
-/// empty abf3 folder beside it. One host for all tests: the framework keeps its paths in statics.
+/// abf3 folder beside it (empty data_in_ and data_out_ folders of both systems). One host for all tests: the framework keeps its paths in statics.
 /// </summary>
 public class ShopFactory : WebApplicationFactory<Program>
 {
@@ -17,8 +17,12 @@ public class ShopFactory : WebApplicationFactory<Program>
     {
         var repoSrc = Path.Combine(findRepository(), "src", "App_Data");
         copy(repoSrc, Path.Combine(ContentRoot, "App_Data"));
-        Directory.CreateDirectory(Path.Combine(Abf, "data_in_hacker"));
-        Directory.CreateDirectory(Path.Combine(Abf, "data_in_vlackovna"));
+        foreach (var system in new[] { "hacker", "vlackovna" })
+        {
+            Directory.CreateDirectory(Path.Combine(Abf, $"data_in_{system}"));
+            Directory.CreateDirectory(Path.Combine(Abf, $"data_out_{system}", "bak"));
+        }
+        _ = Services; // starts the host now: tests set up the DB and files before their first call
     }
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
@@ -31,7 +35,7 @@ public class ShopFactory : WebApplicationFactory<Program>
     {
         base.Dispose(disposing);
         Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-        Directory.Delete(Root, true);
+        if (Directory.Exists(Root)) Directory.Delete(Root, true);
     }
 
     /// <summary>Puts a test data file into abf3/data_in_&lt;system&gt;.</summary>

@@ -7,9 +7,11 @@ namespace Develope.Contents
 {
     public abstract class ContentBase
     {
+        /// <summary>A new content has its UUID from the start, so what refers to it can be stored before it.</summary>
         protected ContentBase(string contentName)
         {
             ContentName = contentName;
+            UUID = Guid.NewGuid().ToString();
         }
 
         /// <summary>The content name: rows of one name share the table [repository.name].</summary>

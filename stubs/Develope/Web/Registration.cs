@@ -63,6 +63,8 @@ namespace Develope.Extensions
             if (!app.Environment.IsDevelopment())
                 Microsoft.AspNetCore.Hosting.StaticWebAssets.StaticWebAssetsLoader.UseStaticWebAssets(app.Environment, app.Configuration);
             app.UseStaticFiles();
+            // the web root made at start (a fresh content root has none when the host reads it): imported images
+            app.UseStaticFiles(new StaticFileOptions { FileProvider = new Microsoft.Extensions.FileProviders.PhysicalFileProvider(Develope.Environment.Current.WebRootPath) });
             app.UseRouting();
             if (app.Services.GetService<IAuthenticationSchemeProvider>() != null) app.UseAuthentication();
             if (app.Services.GetService<IAuthorizationHandlerProvider>() != null) app.UseAuthorization();

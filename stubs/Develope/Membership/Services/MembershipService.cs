@@ -20,8 +20,6 @@ namespace Develope.Membership.Services
     public class MembershipService
     {
         protected readonly IServiceProvider services;
-        private string loggedUuid;
-        private MembershipUser loggedUser;
 
         public MembershipService(IServiceProvider serviceProvider)
         {
@@ -96,17 +94,11 @@ namespace Develope.Membership.Services
             return user != null && await manager.CheckPasswordAsync(user, password) ? user : null;
         }
 
-        /// <summary>The signed-in member: from the request's cookie, or in the interactive circuit from its authentication state.</summary>
+        /// <summary>The signed-in member (loaded afresh: an order or the profile may have changed it): from the request's cookie, or in the interactive circuit from its authentication state.</summary>
         public virtual MembershipUser GetLoggedUser(string siteName = "base")
         {
             var uuid = GetLoggedPrincipal()?.FindFirstValue(ClaimTypes.NameIdentifier);
-            if (string.IsNullOrEmpty(uuid)) return null;
-            if (uuid != loggedUuid)
-            {
-                loggedUser = GetUser(uuid, siteName ?? "base");
-                loggedUuid = uuid;
-            }
-            return loggedUser;
+            return string.IsNullOrEmpty(uuid) ? null : GetUser(uuid, siteName ?? "base");
         }
 
         public virtual ClaimsPrincipal GetLoggedPrincipal()

@@ -49,7 +49,7 @@ namespace Develope.Web.Services
             {
                 From = new MailAddress(string.IsNullOrWhiteSpace(config.SenderAddress) ? DefaultSender : config.SenderAddress),
                 Subject = fill(config.Subject ?? "", model).Replace("\r", " ").Replace("\n", " "),
-                Body = fill(config.Text ?? "", model),
+                Body = fill(config.Text ?? "", model, config.IsHtml),
                 IsBodyHtml = config.IsHtml,
                 BodyEncoding = System.Text.Encoding.UTF8,
                 SubjectEncoding = System.Text.Encoding.UTF8,
@@ -72,13 +72,16 @@ namespace Develope.Web.Services
         private static string[] split(string addresses)
             => (addresses ?? "").Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
-        private static string fill(string text, object model)
+        /// <summary>Replaces "{Name}" by the model's property; in an HTML body the values are HTML-encoded (a visitor's text stays text).</summary>
+        private static string fill(string text, object model, bool html = false)
         {
             if (string.IsNullOrEmpty(text) || model == null) return text;
             return Regex.Replace(text, @"\{(\w+)\}", m =>
             {
                 var p = model.GetType().GetProperty(m.Groups[1].Value);
-                return p == null ? m.Value : Convert.ToString(p.GetValue(model), System.Globalization.CultureInfo.GetCultureInfo("cs-CZ")) ?? "";
+                if (p == null) return m.Value;
+                var value = Convert.ToString(p.GetValue(model), System.Globalization.CultureInfo.GetCultureInfo("cs-CZ")) ?? "";
+                return html ? System.Net.WebUtility.HtmlEncode(value) : value;
             });
         }
 

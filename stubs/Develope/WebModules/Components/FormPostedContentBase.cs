@@ -51,6 +51,8 @@ namespace Develope.WebModules.Components
             if (IsPosting || !await validate(context)) return;
             IsPosting = true;
             await InvokeAsync(StateHasChanged);
+            // lets the "posting" state render before the (mostly synchronous) store and mail run
+            await Task.Yield();
             try
             {
                 FormModel.FormName ??= FormName;
