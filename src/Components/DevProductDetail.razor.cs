@@ -450,7 +450,9 @@ namespace GarraRex.Components
                     {
                         builder.OpenComponent<WatchDogComponent>(102);
                         // The watchdog is attached to the variant when the product has variants,
-                        // and to the product itself otherwise.
+                        // and to the product itself otherwise; keyed by it, so a variant change
+                        // loads that variant's alert.
+                        builder.SetKey(product.Variants.Any() ? variant?.UUID : product.UUID);
                         builder.AddAttribute(103, "ParentUUID", product.Variants.Any() ? variant?.UUID : product.UUID);
                         builder.CloseComponent();
                     }

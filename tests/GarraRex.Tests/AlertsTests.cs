@@ -177,7 +177,7 @@ public class AlertsTests(ShopFactory shop)
     [InlineData("Petr Špatný", "+420 777 000 002", "petr-garrarex.test", true, "input[placeholder='E-mail']", "Prosíme zadejte platný e-mail!")]
     [InlineData("Pavel Telefon", "12ab", "pavel@garrarex.test", true, "input[placeholder='Telefon']", "Prosíme zadejte platný telefon!")]
     [InlineData("Eva Bezsouhlasu", "", "eva@garrarex.test", false, "#confirmRules", null)]
-    public void Contact_form_is_refused_and_the_field_marked_when_a_value_is_wrong_or_consent_missing(string name, string phone, string email, bool consent, string field, string message)
+    public void Contact_form_is_refused_and_the_field_marked_when_a_value_is_wrong_or_consent_missing(string name, string phone, string email, bool consent, string field, string? message)
     {
         var text = "Dotaz od " + email;
         using var visitor = new Visitor(shop, "/kontakt");

@@ -81,7 +81,7 @@ namespace Develope.Web.Services
                 var p = model.GetType().GetProperty(m.Groups[1].Value);
                 if (p == null) return m.Value;
                 var value = Convert.ToString(p.GetValue(model), System.Globalization.CultureInfo.GetCultureInfo("cs-CZ")) ?? "";
-                return html ? System.Net.WebUtility.HtmlEncode(value) : value;
+                return html ? value.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;") : value;
             });
         }
 
