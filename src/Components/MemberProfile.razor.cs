@@ -251,7 +251,6 @@ public class MemberProfile : FrontComponentBase
                                 // no items. Example: items at 120 and 80 plus one with no total
                                 // give 200.
                                 __builder.AddContent(145, frontCurrencyService.FormatFrontPrice(order.Items.Sum(it => it.PriceTotal).GetValueOrDefault(), order.Currency, order.OrderSite, true, false));
-                                __builder.AddMarkupContent(146, " Kč");
                                 __builder.CloseElement();
                                 __builder.AddMarkupContent(147, "<br>\r\n                                                ");
                                 __builder.OpenElement(148, "span");

@@ -13,7 +13,7 @@ public class CheckoutRuleTests(ShopFactory shop)
 {
     private static CustomOrderModel filled(string site = "base") => new()
     {
-        SiteName = site, Email = "rules@example.com", ConditionAgreement = true,
+        SiteName = site, Email = "rules@example.com", EmailValidated = true, ConditionAgreement = true,
         Address = new Address { Name = "Jan", Surname = "Malý", Street = "Nová 1", City = "Brno", PostCode = "60200", Phone = "+420 (123) 456 789" },
         DeliveryAddress = new Address(),
     };
@@ -25,7 +25,7 @@ public class CheckoutRuleTests(ShopFactory shop)
     }
 
     [Fact]
-    public void Validation_checks_company_delivery_address_and_phone_in_the_sites_language()
+    public void Validation_checks_email_company_delivery_address_and_phone_in_the_sites_language()
     {
         new Label("base~en", StringHelper.FormatAsClassname("Název firmy je povinný údaj"), "Company name is required").Save();
         Assert.Empty(errors(filled()));
@@ -39,8 +39,12 @@ public class CheckoutRuleTests(ShopFactory shop)
         Assert.Equal(["Město pro dodací adresu je povinný údaj", "PSČ pro dodací adresu je povinný údaj", "Chybný formát telefonního čísla"], errors(delivery));
 
         var phone = filled();
-        phone.Address.Phone = "tel. 777";
-        Assert.Equal(["Chybný formát telefonního čísla"], errors(phone));
+        (phone.Address.Phone, phone.Email) = ("tel. 777", null);
+        Assert.Equal(["E-mail je povinný údaj", "Chybný formát telefonního čísla"], errors(phone));
+
+        var membersEmail = filled();
+        membersEmail.EmailValidated = false;                        // the personal data step found a member's e-mail
+        Assert.Equal(["Pro tento e-mail již evidujeme registrovaného uživatele, přihlaste se."], errors(membersEmail));
     }
 
     [Theory]

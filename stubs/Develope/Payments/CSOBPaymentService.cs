@@ -48,7 +48,7 @@ namespace Develope.Payments.CSOB.Services
                 var p = new CSOBPayment { PayId = payId }.AsActual();
                 var body = p == null
                     ? "<h1>Platba nenalezena</h1>"
-                    : $"<h1>Platební brána (stand-in)</h1><p>{WebUtility.HtmlEncode(p.Text)}</p><p>Objednávka <b>{WebUtility.HtmlEncode(p.OrderNumber)}</b>, částka {p.Amount:N2} {WebUtility.HtmlEncode(p.Currency)}</p><p class=\"payment-state\">Stav: nezaplaceno</p>";
+                    : $"<h1>Platební brána (stand-in)</h1><p>{WebUtility.HtmlEncode(p.Text)}</p><p>Objednávka <b>{WebUtility.HtmlEncode(p.OrderNumber)}</b>, částka {p.Amount.ToString("N2", System.Globalization.CultureInfo.GetCultureInfo("cs-CZ"))} {WebUtility.HtmlEncode(p.Currency)}</p><p class=\"payment-state\">Stav: nezaplaceno</p>";
                 return Results.Content($"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>Platební brána</title></head><body>{body}<p><a href=\"/\">Zpět do obchodu</a></p></body></html>", "text/html; charset=utf-8");
             });
         }
@@ -72,7 +72,8 @@ namespace Develope.Payments.CSOB
                 PayId = Guid.NewGuid().ToString("N"),
                 OrderUUID = order.UUID,
                 OrderNumber = order.Number,
-                Amount = order.PriceTotal ?? 0,
+                // the order keeps its amounts in the default currency (CZK); the gateway is asked in the order's currency
+                Amount = Math.Round((order.PriceTotal ?? 0) / (order.CurrencyRate is > 0 ? order.CurrencyRate.Value : 1), 2),
                 Currency = order.Currency,
                 Text = OrderText,
                 Created = DateTime.Now,

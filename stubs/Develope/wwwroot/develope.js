@@ -77,7 +77,7 @@
         submitForm: function (id) {
             var form = document.getElementById(id);
             if (!form) return;
-            if (form.requestSubmit) form.requestSubmit(); else form.submit();
+            form.submit();
         }
     };
 })();

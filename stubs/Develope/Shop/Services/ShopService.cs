@@ -22,17 +22,20 @@ namespace Develope.Shop.Services
             => new ShopConfig { SiteName = siteName ?? options.DefaultSiteName, ModuleKey = moduleKey ?? options.DefaultModuleKey }.AsActualOrCreate();
     }
 
-    /// <summary>The checkout's rules; a shop subclass sets its own in initRules.</summary>
+    /// <summary>The checkout's rules: the e-mail always (a valid one, taken by the personal data step), the rest in initRules, which a shop subclass replaces.</summary>
     public class OrderModelValidator : AbstractValidator<IOrderModel>
     {
         public OrderModelValidator()
         {
+            RuleFor(m => m.Email).NotEmpty().WithMessage("E-mail je povinný údaj")
+                .EmailAddress().WithMessage("Chybný formát e-mailu");
+            RuleFor(m => m.EmailValidated).Equal(true).When(m => System.Net.Mail.MailAddress.TryCreate(m.Email, out _))
+                .WithMessage("Pro tento e-mail již evidujeme registrovaného uživatele, přihlaste se.");
             initRules();
         }
 
         protected virtual void initRules()
         {
-            RuleFor(m => m.Email).NotEmpty().EmailAddress();
             RuleFor(m => m.Address.Name).NotEmpty();
             RuleFor(m => m.Address.Surname).NotEmpty();
             RuleFor(m => m.ConditionAgreement).Equal(true);

@@ -156,8 +156,10 @@ namespace Develope.Web.Services
             return pageService.GetPageUrl(page, site, parameters);
         }
 
+        /// <summary>The label's text; without a default text a missing label is not created, so the code is shown until it is.</summary>
         public MarkupString GetLabel(string siteName, string code, string defaultValue = null)
-            => (MarkupString)(editableService.LabelValue(code, defaultValue ?? code, siteName, "front", true) ?? "");
+            => (MarkupString)((defaultValue == null ? new Develope.Sites.Label(siteName ?? "base", code).AsActual()?.Value ?? code
+                : editableService.LabelValue(code, defaultValue, siteName, "front", true)) ?? "");
 
         public void CheckLabel(string siteName, string code, string defaultValue)
             => editableService.LabelValue(code, defaultValue, siteName, "front", true);
