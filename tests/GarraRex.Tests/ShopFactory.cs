@@ -12,6 +12,7 @@ public class ShopFactory : WebApplicationFactory<Program>
     public string Root { get; } = Directory.CreateTempSubdirectory("garrarex-").FullName;
     public string ContentRoot => Path.Combine(Root, "src");
     public string Abf => Path.Combine(Root, "abf3");
+    public const string AdminEmail = "shop-admin@example.com";
 
     public ShopFactory()
     {
@@ -28,6 +29,7 @@ public class ShopFactory : WebApplicationFactory<Program>
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
         builder.UseContentRoot(ContentRoot);
+        builder.UseSetting("Develope:AdminEmails", AdminEmail);
         builder.UseSetting("ConnectionStrings:Repository", $"Data Source={Path.Combine(ContentRoot, "App_Data", "test.db")}");
     }
 

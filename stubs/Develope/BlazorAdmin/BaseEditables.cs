@@ -8,6 +8,7 @@ using Develope.Contents;
 using Develope.Web.Components;
 using Develope.Web.Models;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Develope.BlazorAdmin
 {
@@ -18,7 +19,7 @@ namespace Develope.BlazorAdmin
             "PasswordHash", "NormalizedUserName", "NormalizedEmail", "Priority", "ContentName" };
 
         public virtual Type ContentType => typeof(T);
-        public virtual string Title => typeof(T).Name;
+        public virtual string Title { get; init; } = typeof(T).Name;
 
         /// <summary>The properties shown (in this order); all plain settable ones by default.</summary>
         protected virtual IEnumerable<string> FieldNames => typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance)
@@ -75,6 +76,20 @@ namespace Develope.BlazorAdmin
             return t == typeof(bool) ? GridFieldType.Bool : t == typeof(DateTime) ? GridFieldType.Date
                 : t == typeof(decimal) || t == typeof(double) || t == typeof(float) ? GridFieldType.Decimal
                 : t.IsPrimitive ? GridFieldType.Integer : GridFieldType.Text;
+        }
+    }
+}
+
+namespace Develope.BlazorAdmin
+{
+    /// <summary>Members: stored through the UserManager, so a changed name or e-mail is checked and still signs in.</summary>
+    public class MembershipUserEditable : ContentEditable<Develope.Membership.Models.MembershipUser>
+    {
+        public override async Task SaveAsync(object item, EditableContext context)
+        {
+            var users = context.Services.GetRequiredService<Microsoft.AspNetCore.Identity.UserManager<Develope.Membership.Models.MembershipUser>>();
+            var result = await users.UpdateAsync((Develope.Membership.Models.MembershipUser)item);
+            if (!result.Succeeded) throw new InvalidOperationException(string.Join(" ", result.Errors.Select(it => it.Description)));
         }
     }
 }

@@ -104,7 +104,7 @@ namespace Develope.Web.Models
             _ => value.ToString(),
         };
 
-        /// <summary>Sets the value from its text (empty gives null where the type allows it); a missing parent object is skipped.</summary>
+        /// <summary>Sets the value from its text (empty gives null where the type allows it, for text only from a lookup); a missing parent object is skipped.</summary>
         public void SetValue(object item, string text)
         {
             for (int i = 0; i < Path.Count - 1 && item != null; i++) item = Path[i].GetValue(item);
@@ -115,7 +115,7 @@ namespace Develope.Web.Models
             type ??= prop.PropertyType;
             object value;
             if (string.IsNullOrWhiteSpace(text) && type != typeof(string)) value = nullable ? null : Activator.CreateInstance(type);
-            else if (type == typeof(string)) value = text;
+            else if (type == typeof(string)) value = EditorType == FieldEditorType.Lookup && text == "" ? null : text;   // a lookup's empty choice is none
             else if (type == typeof(bool)) value = text is "true" or "on" or "1" or "True";
             else if (type.IsEnum) value = Enum.Parse(type, text, true);
             else if (type == typeof(DateTime)) value = DateTime.Parse(text, CultureInfo.InvariantCulture);

@@ -16,6 +16,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 
 namespace Develope.BlazorAdmin
 {
@@ -45,8 +46,8 @@ namespace Develope.Extensions
     {
         static partial void addAdmin(IServiceCollection services, IConfiguration configuration)
         {
-            services.AddScoped<IEditable<Develope.WebModules.Models.Banner>, ContentEditable<Develope.WebModules.Models.Banner>>();
-            services.AddScoped<IEditable<Develope.Membership.Models.MembershipUser>, ContentEditable<Develope.Membership.Models.MembershipUser>>();
+            services.AddScoped<IEditable<Develope.WebModules.Models.Banner>>(_ => new ContentEditable<Develope.WebModules.Models.Banner> { Title = "Bannery" });
+            services.AddScoped<IEditable<Develope.Membership.Models.MembershipUser>>(_ => new MembershipUserEditable { Title = "Zákazníci" });
         }
 
         static partial void useAdmin(WebApplication app)
@@ -62,23 +63,28 @@ namespace Develope.Extensions
                 var (editable, ctx) = findEditable(http, content);
                 if (editable == null) return Results.NotFound();
                 var fields = editable.GetFields(ctx).ToList();
-                var item = loadItems(editable, fields, uuid, 0, 1, out _).FirstOrDefault();
+                var item = uuid == NewItem ? Activator.CreateInstance(editable.ContentType) : loadItems(editable, fields, uuid, 0, 1, out _).FirstOrDefault();
                 if (item == null) return Results.NotFound();
                 var form = await http.Request.ReadFormAsync();
                 try
                 {
-                    // a field missing from the form stays as it is (a checkbox sends a hidden "false" before its "true")
+                    // a field missing from the form or sent as shown stays as it is (a checkbox sends a hidden "false" before its "true")
                     foreach (var f in fields.Where(it => it.IsEditable && form.ContainsKey(it.Name)))
-                        f.SetValue(item, form[f.Name].LastOrDefault());
+                        if (form[f.Name].LastOrDefault() is var text && text != EditableFieldInfo.FormatValue(f.GetValue(item)))
+                            f.SetValue(item, text);
                     await editable.SaveAsync(item, ctx);
                 }
                 catch (Exception ex)
                 {
+                    http.RequestServices.GetService<ILoggerFactory>()?.CreateLogger("Develope.BlazorAdmin").LogError(ex, "Saving {Content} {UUID} failed", content, uuid);
                     return Results.Redirect($"/admin/{content}/{uuid}?error={Uri.EscapeDataString(ex.Message)}");
                 }
-                return Results.Redirect($"/admin/{content}/{uuid}?saved=1");
+                return Results.Redirect($"/admin/{content}/{((ContentBase)item).UUID}?saved=1");
             });
         }
+
+        /// <summary>The item key of the form that creates a new item.</summary>
+        private const string NewItem = "new";
 
         private static bool isAdmin(HttpContext http, out IResult denied)
         {
@@ -150,11 +156,12 @@ namespace Develope.Extensions
                     sb.Append($"<td><a href=\"/admin/{e(content)}/{e(((ContentBase)item).UUID)}\">Upravit</a></td></tr>");
                 }
                 sb.Append("</table>");
+                sb.Append($"<p><a href=\"/admin/{e(content)}/{NewItem}\">Nový</a></p>");
                 for (int p = 0; p * 50 < total; p++)
                     sb.Append(p == page ? $" <b>{p + 1}</b>" : $" <a href=\"?page={p}\">{p + 1}</a>");
                 return Results.Content(html(editable.Title, sb.ToString()), "text/html; charset=utf-8");
             }
-            var entity = loadItems(editable, fields, uuid, 0, 1, out _).FirstOrDefault();
+            var entity = uuid == NewItem ? Activator.CreateInstance(editable.ContentType) : loadItems(editable, fields, uuid, 0, 1, out _).FirstOrDefault();
             if (entity == null) return Results.NotFound();
             if (http.Request.Query.ContainsKey("saved")) sb.Append("<p class=\"info\">Uloženo.</p>");
             if (http.Request.Query.TryGetValue("error", out var error)) sb.Append($"<p class=\"error-info\">{e(error)}</p>");

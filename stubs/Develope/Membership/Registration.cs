@@ -61,7 +61,7 @@ namespace Develope.Extensions
                 if (user == null)
                     return Results.Redirect(withQuery(localReferer(http) ?? MemberApiRoutes.LoginPage, "loginError", "1"));
                 await ms.SignInAsync(http, user);
-                return Results.Redirect(localUrl(form["redirect"]) ?? "/");
+                return Results.Redirect(localUrl(form["redirect"]) ?? refererRedirect(http) ?? "/");
             });
 
             app.MapMethods(MemberApiRoutes.Logout, new[] { "GET", "POST" }, async (HttpContext http) =>
@@ -160,6 +160,11 @@ namespace Develope.Extensions
         private static string localReferer(HttpContext http)
             => Uri.TryCreate(http.Request.Headers.Referer.ToString(), UriKind.Absolute, out var uri) && uri.Authority == http.Request.Host.Value
                 ? localUrl(uri.AbsolutePath) : null;
+
+        /// <summary>The "redirect" query value of the posting page (the login page a refused page sent the visitor to).</summary>
+        private static string refererRedirect(HttpContext http)
+            => Uri.TryCreate(http.Request.Headers.Referer.ToString(), UriKind.Absolute, out var uri) && uri.Authority == http.Request.Host.Value
+                && Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(uri.Query).TryGetValue("redirect", out var back) ? localUrl(back.ToString()) : null;
 
         private static string withQuery(string url, string key, string value)
             => url + (url.Contains('?') ? "&" : "?") + key + "=" + Uri.EscapeDataString(value);

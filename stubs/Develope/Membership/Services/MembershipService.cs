@@ -117,11 +117,13 @@ namespace Develope.Membership.Services
 
         /// <summary>A member whose e-mail is in the setting Develope:AdminEmails.</summary>
         public virtual bool IsAdmin(MembershipUser user = null)
+            => IsAdminEmail(services.GetService<IConfiguration>(), (user ?? GetLoggedUser())?.Email);
+
+        /// <summary>Whether the e-mail is in the setting Develope:AdminEmails (separated by commas, semicolons or spaces).</summary>
+        public static bool IsAdminEmail(IConfiguration configuration, string email)
         {
-            user ??= GetLoggedUser();
-            var setting = services.GetService<IConfiguration>()?["Develope:AdminEmails"] ?? "";
-            var emails = setting.Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            return user?.Email != null && emails.Any(it => string.Equals(it, user.Email, StringComparison.OrdinalIgnoreCase));
+            var emails = (configuration?["Develope:AdminEmails"] ?? "").Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            return email != null && emails.Any(it => string.Equals(it, email, StringComparison.OrdinalIgnoreCase));
         }
 
         public virtual Task SignInAsync(HttpContext httpContext, MembershipUser user)

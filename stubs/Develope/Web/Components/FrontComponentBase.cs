@@ -96,9 +96,7 @@ namespace Develope.Web.Components
             {
                 var user = httpContextAccessor?.HttpContext?.User;
                 if (user?.Identity?.IsAuthenticated != true) return false;
-                var emails = (configuration?["Develope:AdminEmails"] ?? "").Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-                var mail = user.FindFirst(ClaimTypes.Email)?.Value ?? user.Identity.Name;
-                return mail != null && emails.Any(it => string.Equals(it, mail, StringComparison.OrdinalIgnoreCase));
+                return Develope.Membership.Services.MembershipService.IsAdminEmail(configuration, user.FindFirst(ClaimTypes.Email)?.Value ?? user.Identity.Name);
             }
         }
 

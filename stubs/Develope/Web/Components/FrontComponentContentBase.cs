@@ -146,9 +146,10 @@ namespace Develope.Web.Components
             builder.AddAttribute(1, "class", "edit-menu");
             builder.OpenElement(2, "a");
             builder.AddAttribute(3, "href", $"/admin/{obj.ContentName}/{obj.UUID}");
-            builder.AddContent(4, "Upravit" + (string.IsNullOrEmpty(EditTitle) ? "" : " – " + EditTitle));
+            builder.AddAttribute(4, "target", "_top");   // a full page load: the admin is no page of the front's router
+            builder.AddContent(5, "Upravit" + (string.IsNullOrEmpty(EditTitle) ? "" : " – " + EditTitle));
             builder.CloseElement();
-            builder.AddContent(5, extra);
+            builder.AddContent(6, extra);
             builder.CloseElement();
         };
 
