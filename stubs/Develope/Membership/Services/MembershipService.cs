@@ -56,14 +56,6 @@ namespace Develope.Membership.Services
             return found == null ? null : GetUser(found.UUID, siteName, modulekey);
         }
 
-        public virtual MembershipUser GetUserByName(string userName, string siteName = "base", string modulekey = null)
-        {
-            if (string.IsNullOrWhiteSpace(userName)) return null;
-            var found = UserManager.FindByNameAsync(userName.Trim()).GetAwaiter().GetResult()
-                ?? UserManager.FindByEmailAsync(userName.Trim()).GetAwaiter().GetResult();
-            return found == null ? null : GetUser(found.UUID, siteName, modulekey);
-        }
-
         /// <summary>Creates the member (no password yet); throws with Identity's messages when the member is refused.</summary>
         public virtual async Task<MembershipUser> RegisterUser(MembershipUser user, string siteName = "base", string modulekey = null, bool sendEmail = true)
         {

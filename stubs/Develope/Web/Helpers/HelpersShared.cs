@@ -19,19 +19,17 @@ namespace Develope.Helpers
         public string Alt { get; set; }
         public string Title { get; set; }
         public bool Lazy { get; set; }
-        public string CssClass { get; set; }
 
         public static ImageTagHelper Create(string image, int? width = null, int? height = null, string alt = null, string title = null, bool lazy = false)
             => new ImageTagHelper { Image = image, Width = width, Height = height, Alt = alt, Title = title, Lazy = lazy };
 
         public ImageTagHelper SetTitle(string title) { Title = title; return this; }
-        public ImageTagHelper SetClass(string cssClass) { CssClass = cssClass; return this; }
 
         public MarkupString Render()
         {
             if (string.IsNullOrWhiteSpace(Image)) return (MarkupString)"<span class=\"image-empty\"></span>";
             string a(string name, object value) => value == null ? "" : $" {name}=\"{WebUtility.HtmlEncode(value.ToString())}\"";
-            return (MarkupString)($"<img{a("src", Image)}{a("alt", Alt ?? "")}{a("title", Title)}{a("class", CssClass)}"
+            return (MarkupString)($"<img{a("src", Image)}{a("alt", Alt ?? "")}{a("title", Title)}"
                 + $"{a("style", Width.HasValue || Height.HasValue ? $"max-width:{Width}px;max-height:{Height}px" : null)}{(Lazy ? " loading=\"lazy\"" : "")} />");
         }
 

@@ -22,12 +22,6 @@ namespace Develope.Web.Services
             return ctx.Set<Language>().AsNoTracking().FirstOrDefault(it => it.Code == code);
         }
 
-        public List<Language> GetLanguages(string repository = "base")
-        {
-            using var ctx = RepositoryDbContext.Create(repository ?? "base");
-            return ctx.Set<Language>().AsNoTracking().ToList();
-        }
-
         public Language AddLanguage(Language language)
         {
             using var ctx = RepositoryDbContext.Create(language.Repository ?? "base");
@@ -55,12 +49,6 @@ namespace Develope.Web.Services
             if (rows.Count == 0) return;
             ctx.RemoveRange(rows);
             ctx.SaveChanges();
-        }
-
-        public List<LangTranslation> GetTranslations(string objectUUID, string language, string repository = "base")
-        {
-            using var ctx = RepositoryDbContext.Create(repository ?? "base");
-            return ctx.Set<LangTranslation>().AsNoTracking().Where(it => it.ObjectUUID == objectUUID && it.Language == language).ToList();
         }
     }
 }
