@@ -46,7 +46,6 @@ namespace Develope.Shop.Configs
     {
         /// <summary>The module key of the product config whose URLs the lines link to.</summary>
         public string ProductModuleKey { get; set; } = "katalog";
-        public string OrderPage { get; set; } = "katalog/objednavka";
     }
 
     /// <summary>Application-wide shop options.</summary>

@@ -28,7 +28,6 @@ namespace Develope.Web.Components
         protected string menuTitle { get; set; }
         public bool AllowList { get; set; } = true;
         public bool AllowAdd { get; set; } = true;
-        public bool AllowEdit { get; set; } = true;
         /// <summary>Whether OnInitializedAsync loads the data.</summary>
         protected bool loadDataOnInit { get; set; } = true;
 
