@@ -28,10 +28,9 @@ namespace Develope.Web.Services
             return ctx.Save(language);
         }
 
-        /// <summary>Stores (or updates) the translation; a content not yet saved gets its UUID now, so its own Save keeps it.</summary>
+        /// <summary>Stores (or updates) the translation; a content not yet saved already has its UUID (ContentBase gives it at creation).</summary>
         public LangTranslation AddTranslation(ContentBase obj, string language, string propertyName, string value)
         {
-            if (string.IsNullOrEmpty(obj.UUID)) obj.UUID = Guid.NewGuid().ToString();
             using var ctx = RepositoryDbContext.Create(obj.Repository ?? "base");
             var uuid = obj.UUID;
             var t = ctx.Set<LangTranslation>().FirstOrDefault(it => it.ObjectUUID == uuid && it.Language == language && it.PropertyName == propertyName)
