@@ -27,7 +27,7 @@ namespace Blazorise
         /// <summary>Any other attributes (name, id, ...) go onto the HTML element.</summary>
         [Parameter(CaptureUnmatchedValues = true)] public Dictionary<string, object> Attributes { get; set; }
 
-        protected string CurrentText { get; private set; }
+        protected string CurrentText { get; set; }
 
         /// <summary>Class plus is-valid / is-invalid from the enclosing Validation.</summary>
         protected string CssClass => ValidationCss.Combine(Class, ParentValidation);
@@ -39,9 +39,8 @@ namespace Blazorise
             reported = true;
         }
 
-        protected async Task OnInput(ChangeEventArgs e)
+        protected async Task OnInput()
         {
-            CurrentText = e.Value?.ToString();
             await TextChanged.InvokeAsync(CurrentText);
             if (ParentValidation != null)
                 await ParentValidation.ValueChanged(CurrentText);

@@ -71,6 +71,14 @@ public class AdminTests(ShopFactory shop)
     }
 
     [Fact]
+    public async Task New_order_form_opens_with_no_site_and_no_delivery()
+    {
+        var form = await (await signedIn()).GetStringAsync("/admin/order/new");
+
+        Assert.Contains("????", form);
+    }
+
+    [Fact]
     public async Task Order_set_to_paid_in_the_admin_queues_the_payment_export()
     {
         Order order;

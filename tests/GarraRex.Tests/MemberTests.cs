@@ -74,6 +74,16 @@ public class MemberTests(ShopFactory shop)
     }
 
     [Fact]
+    public async Task Login_link_of_the_checkout_opens_the_login_that_leads_back_to_the_checkout()
+    {
+        var http = client();
+        var login = await http.GetAsync("/Member/Login?returnUrl=/objednavka?page=1");
+
+        Assert.Equal("/membership/login?redirect=%2Fobjednavka%3Fpage%3D1", login.Headers.Location?.OriginalString);
+        Assert.Contains("Kam budeme zboží doručovat?", WebUtility.HtmlDecode(await http.GetStringAsync("/objednavka?page=1")));
+    }
+
+    [Fact]
     public async Task Profile_lists_the_members_order_and_saves_and_queues_contact_details()
     {
         var member = await Member(shop, "profile-member@example.com");

@@ -134,6 +134,27 @@ public class StorefrontTests(ShopFactory shop)
     }
 
     [Fact]
+    public async Task Search_matches_every_word_in_any_case_and_lists_the_results_in_czech_order()
+    {
+        var http = await client();
+        foreach (var (code, title) in new[] { ("SR-1", "Vrtačka Qx7"), ("SR-2", "šroubovák Qx7"), ("SR-3", "Sada bitů Qx7") })
+        {
+            var product = Seed.Product(code, 100);
+            product.Title = title;
+            using var ctx = RepositoryDbContext.Create();
+            ctx.Save(product);
+        }
+
+        var all = WebUtility.HtmlDecode(await http.GetStringAsync("/vysledky-hledani/qx7"));
+        var words = WebUtility.HtmlDecode(await http.GetStringAsync("/vysledky-hledani/ŠROUB+qx7"));
+
+        var order = positions(all, "Sada bitů Qx7", "šroubovák Qx7", "Vrtačka Qx7");
+        Assert.True(order[0] > 0 && order[0] < order[1] && order[1] < order[2], string.Join(",", order));
+        Assert.Contains("šroubovák Qx7", words);
+        Assert.DoesNotContain("Vrtačka Qx7", words);
+    }
+
+    [Fact]
     public async Task Home_page_shows_the_banners_html_text()
     {
         var http = await client();

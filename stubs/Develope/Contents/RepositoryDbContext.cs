@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.Common;
+using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
@@ -42,7 +43,13 @@ namespace Develope.Contents
             this.repositoryName = repositoryName ?? "base";
             // navigations share UUID columns across tables (ParentUUID), so SQLite does not enforce them
             connection = new SqliteConnection(new SqliteConnectionStringBuilder(ConnectionString) { ForeignKeys = false }.ToString());
+            // text is ordered and compared as Czech does, case-insensitively, and lower() knows Czech letters
+            connection.CreateCollation(Collation, (a, b) => czech.CompareInfo.Compare(a, b, CompareOptions.IgnoreCase));
+            connection.CreateFunction("lower", (string text) => text?.ToLower(czech), isDeterministic: true);
         }
+
+        private const string Collation = "CZECH_CI";
+        private static readonly CultureInfo czech = CultureInfo.GetCultureInfo("cs-CZ");
 
         public static RepositoryDbContext Create(string repositoryName = "base") => new RepositoryDbContext(repositoryName);
 
@@ -199,6 +206,10 @@ namespace Develope.Contents
                 var name = et.ClrType == typeof(ContentCategory) ? "ContentCategory" : contentName(et.ClrType);
                 modelBuilder.Entity(et.ClrType).ToTable($"{repositoryName}.{name}");
             }
+
+            foreach (var text in modelBuilder.Model.GetEntityTypes().SelectMany(it => it.GetDeclaredProperties())
+                         .Where(it => it.ClrType == typeof(string) && !it.IsKey() && !it.IsForeignKey()).ToList())
+                text.SetCollation(Collation);
         }
 
         /// <summary>Every column may be empty, as in the contents' own code (not all of it uses nullable annotations).</summary>

@@ -5,14 +5,14 @@ using Develope.Shop.Models;
 
 namespace Develope.Shop.Configs
 {
-    /// <summary>Settings of one shop module of one site, stored under the key "site:module".</summary>
+    /// <summary>Settings of one shop module of one site, stored under the key "site:module" (no site: the default site "base").</summary>
     public abstract class ShopConfigBase : Develope.Config.Persistable
     {
         public string SiteName { get; set; }
         public string ModuleKey { get; set; }
 
         [JsonIgnore]
-        public override string PersistKey => $"{SiteName}:{ModuleKey}";
+        public override string PersistKey => $"{SiteName ?? "base"}:{ModuleKey}";
     }
 
     /// <summary>The shop module's settings (site "base", module "eshop"): the currencies, the first one the default.</summary>

@@ -74,6 +74,8 @@ namespace Develope.Web.Models
         /// <summary>header, left, content (default) or footer.</summary>
         public string Zone { get; set; }
         public string CssClass { get; set; }
+        /// <summary>The sites the module shows on (their full names); none = all.</summary>
+        public List<string> Sites { get; set; }
     }
 
     public static class EmailValidation

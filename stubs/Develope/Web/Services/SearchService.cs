@@ -16,8 +16,8 @@ namespace Develope.Web.Services
         public int AutocompletePageSize { get; set; } = 10;
 
         /// <summary>
-        /// Contents whose Title or Code contains the term, or whose title translated into the index's language
-        /// ("katalog_en" → en) does; published ones only, by title. Page from 0.
+        /// Contents whose Title or Code contains each word of the term (words joined by spaces or "+", any case),
+        /// or whose title translated into the index's language ("katalog_en" → en) does; published ones only, by title. Page from 0.
         /// </summary>
         public PagedList<T> Search<T>(string term, string index, int page, string repository = "base") where T : class
         {
@@ -25,7 +25,7 @@ namespace Develope.Web.Services
             term = (term ?? "").Trim();
             if (term.Length == 0) return new PagedList<T>(Array.Empty<T>(), page, size, 0);
             var lang = (index ?? "").Contains('_') ? index.Substring(index.LastIndexOf('_') + 1) : null;
-            var pattern = "%" + term.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_") + "%";
+            var words = term.ToLower(System.Globalization.CultureInfo.GetCultureInfo("cs-CZ")).Split(new[] { ' ', '+' }, StringSplitOptions.RemoveEmptyEntries);
 
             using var ctx = RepositoryDbContext.Create(repository);
             IQueryable<T> query = ctx.Set<T>();
@@ -33,19 +33,27 @@ namespace Develope.Web.Services
             Expression match = null;
             var like = typeof(DbFunctionsExtensions).GetMethod(nameof(DbFunctionsExtensions.Like),
                 new[] { typeof(DbFunctions), typeof(string), typeof(string), typeof(string) });
-            foreach (var name in new[] { "Title", "Code", "Name" })
+            var lower = typeof(string).GetMethod(nameof(string.ToLower), Type.EmptyTypes);
+            foreach (var word in words)
             {
-                var prop = typeof(T).GetProperty(name);
-                if (prop?.PropertyType != typeof(string)) continue;
-                var call = Expression.Call(like, Expression.Constant(EF.Functions), Expression.Property(it, prop), Expression.Constant(pattern), Expression.Constant("\\"));
-                match = match == null ? call : Expression.OrElse(match, call);
-            }
-            if (!string.IsNullOrEmpty(lang) && typeof(ContentBase).IsAssignableFrom(typeof(T)))
-            {
-                var translated = ctx.Set<LangTranslation>().Where(t => t.Language == lang && EF.Functions.Like(t.Value, pattern, "\\")).Select(t => t.ObjectUUID);
-                var contains = Expression.Call(typeof(Queryable), nameof(Queryable.Contains), new[] { typeof(string) },
-                    translated.Expression, Expression.Property(it, nameof(ContentBase.UUID)));
-                match = match == null ? contains : Expression.OrElse(match, contains);
+                var pattern = "%" + word.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_") + "%";
+                Expression wordMatch = null;
+                foreach (var name in new[] { "Title", "Code", "Name" })
+                {
+                    var prop = typeof(T).GetProperty(name);
+                    if (prop?.PropertyType != typeof(string)) continue;
+                    var call = Expression.Call(like, Expression.Constant(EF.Functions), Expression.Call(Expression.Property(it, prop), lower), Expression.Constant(pattern), Expression.Constant("\\"));
+                    wordMatch = wordMatch == null ? call : Expression.OrElse(wordMatch, call);
+                }
+                if (!string.IsNullOrEmpty(lang) && typeof(ContentBase).IsAssignableFrom(typeof(T)))
+                {
+                    var translated = ctx.Set<LangTranslation>().Where(t => t.Language == lang && EF.Functions.Like(t.Value.ToLower(), pattern, "\\")).Select(t => t.ObjectUUID);
+                    var contains = Expression.Call(typeof(Queryable), nameof(Queryable.Contains), new[] { typeof(string) },
+                        translated.Expression, Expression.Property(it, nameof(ContentBase.UUID)));
+                    wordMatch = wordMatch == null ? contains : Expression.OrElse(wordMatch, contains);
+                }
+                if (wordMatch == null) break;
+                match = match == null ? wordMatch : Expression.AndAlso(match, wordMatch);
             }
             if (match == null) return new PagedList<T>(Array.Empty<T>(), page, size, 0);
             query = query.Where(Expression.Lambda<Func<T, bool>>(match, it));
