@@ -87,7 +87,7 @@ namespace GarraRex.Services
 				else
 				{
 					deliveries = deliveries.Where(it => it.Id == (int)Deliveries.Mimo_EU).ToList();
-					// Outside the EU only the one delivery remains, limited to foreign transfer
+					// Outside the EU only the one delivery remains, limited to transfer
 					// payment.
 					deliveries.First().Payments = deliveries.First().Payments!.Where(it => it.PaymentId == (int)Payments.Prevodem).ToList();
 				}

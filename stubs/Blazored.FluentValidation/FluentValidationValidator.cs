@@ -51,21 +51,6 @@ namespace Blazored.FluentValidation
             return attached != null && !attached.GetValidationMessages().Any();
         }
 
-        /// <summary>Like Validate, but runs the validator's async rules too.</summary>
-        public async Task<bool> ValidateAsync()
-        {
-            if (attached == null)
-                return false;
-            var validator = GetValidator();
-            if (validator == null)
-                return true;
-            var result = await validator.ValidateAsync(NewContext());
-            store.Clear();
-            AddErrors(result, null);
-            attached.NotifyValidationStateChanged();
-            return result.IsValid;
-        }
-
         void OnValidationRequested(object sender, ValidationRequestedEventArgs e)
         {
             store.Clear();

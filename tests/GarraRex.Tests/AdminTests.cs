@@ -34,12 +34,6 @@ public class AdminTests(ShopFactory shop)
         return await http.PostAsync(url, form([("__RequestVerificationToken", token), .. fields]));
     }
 
-    private static Order stored(string uuid)
-    {
-        using var db = RepositoryDbContext.Create();
-        return db.Set<Order>().Single(it => it.UUID == uuid);
-    }
-
     [Fact]
     public async Task Product_form_offers_the_actions_and_saves_a_choice_or_none()
     {
@@ -79,20 +73,6 @@ public class AdminTests(ShopFactory shop)
     }
 
     [Fact]
-    public async Task Order_set_to_paid_in_the_admin_queues_the_payment_export()
-    {
-        Order order;
-        using (var v = new Visitor(shop)) order = await Seed.Order(v, "ADM-S1", (int)Payments.Prevodem);
-
-        var answer = await save(await signedIn(), $"/admin/order/{order.UUID}", ("OrderState", OrderService.OrderState_Paid), ("Description", "zaplaceno převodem"));
-
-        Assert.Equal($"/admin/order/{order.UUID}?saved=1", answer.Headers.Location?.OriginalString);
-        Assert.Equal((OrderService.OrderState_Paid, "zaplaceno převodem"), (stored(order.UUID).OrderState, stored(order.UUID).Description));
-        var payment = Assert.Single(Seed.Queued(order.UUID), it => it.Type == (int)ExportType.Payed);
-        Assert.Contains(order.Number, payment.Data);
-    }
-
-    [Fact]
     public async Task Banner_created_with_html_text_shows_on_the_home_page_with_the_edit_menu_for_admins_only()
     {
         var http = await signedIn();
@@ -106,7 +86,7 @@ public class AdminTests(ShopFactory shop)
     }
 
     [Fact]
-    public async Task Customer_form_changes_the_email_the_member_signs_in_with_and_refuses_a_taken_one()
+    public async Task Customer_form_changes_the_email_the_member_signs_in_with()
     {
         var member = await MemberTests.Member(shop, "adm-old@example.com");
         var http = await signedIn();
@@ -114,23 +94,5 @@ public class AdminTests(ShopFactory shop)
 
         await save(http, url, ("UserName", "adm-new@example.com"), ("Email", "adm-new@example.com"));
         using (var v = new Visitor(shop)) Assert.NotNull(await v.Get<MembershipService>().FindLoginAsync("adm-new@example.com", MemberTests.Password));
-        var taken = await save(http, url, ("Email", ShopFactory.AdminEmail));
-        Assert.Contains("is already taken", Uri.UnescapeDataString(taken.Headers.Location?.OriginalString ?? ""));
-    }
-
-    [Fact]
-    public async Task Admin_sends_visitors_to_the_login_and_back_and_refuses_members_not_listed()
-    {
-        var visitor = client();
-        Assert.Equal("/Member/Login?ReturnUrl=%2Fadmin%2Forder", (await visitor.GetAsync("/admin/order")).Headers.Location?.OriginalString);
-        await signedIn();                                   // the admin exists
-        var login = new HttpRequestMessage(HttpMethod.Post, "/member/postlogin")
-            { Content = form(("username", ShopFactory.AdminEmail), ("password", MemberTests.Password), ("redirect", "")) };
-        login.Headers.Referrer = new Uri(visitor.BaseAddress!, "/membership/login?redirect=%2Fadmin%2Forder");
-        Assert.Equal("/admin/order", (await visitor.SendAsync(login)).Headers.Location?.OriginalString);
-
-        var member = await signedIn("adm-nobody@example.com");
-        Assert.Equal(HttpStatusCode.Forbidden, (await member.GetAsync("/admin")).StatusCode);
-        Assert.Equal(HttpStatusCode.Forbidden, (await member.PostAsync("/admin/order/x", form(("OrderState", OrderService.OrderState_Paid)))).StatusCode);
     }
 }

@@ -2,25 +2,20 @@ using System.Net;
 using System.Text;
 using Bunit;
 using Develope.Contents;
-using Develope.Web.Services;
 using Develope.WebModules.Models;
-using Develope.WebModules.Services;
 using GarraRex.Components;
 using GarraRex.Components.Form_Layout;
 using GarraRex.Models.Contents;
 using GarraRex.Services;
-using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.JSInterop;
 
 namespace GarraRex.Tests;
 
-/// <summary>Stock alerts (J16) and the contact form (J17).</summary>
+/// <summary>Stock alerts and the contact form.</summary>
 [Collection("shop")]
 public class AlertsTests(ShopFactory shop)
 {
-    #region Stock alerts (J16)
+    #region Stock alerts
     /// <summary>An item not in stock (availability "na dotaz"): the product, or with variants its product and the variant.</summary>
     private static (Product product, ProductVariant variant) outOfStock(string importId, bool withVariant = false)
     {
@@ -95,7 +90,7 @@ public class AlertsTests(ShopFactory shop)
             Assert.Equal(uuid, (await service.Create(variant.UUID, "AL2@GarraRex.test", url, "base", "katalog")).UUID);
         }
 
-        using (var visitor = new Visitor(shop, url, $"wd_katalog_{variant.UUID}={uuid.ToLower()}"))
+        using (var visitor = new Visitor(shop, url, cookie: $"wd_katalog_{variant.UUID}={uuid.ToLower()}"))
         {
             visitor.Bunit.JSInterop.Setup<bool>("webTools.confirm", _ => true).SetResult(true);
             var dog = visitor.Bunit.Render<WatchDogComponent>(p => p.Add(it => it.ParentUUID, variant.UUID).Add(it => it.ModuleKey, "katalog"));
@@ -132,7 +127,7 @@ public class AlertsTests(ShopFactory shop)
     }
     #endregion
 
-    #region Contact form (J17)
+    #region Contact form
     private static IRenderedComponent<Form_Layout> fill(Visitor visitor, string name, string phone, string email, string text, bool consent)
     {
         var form = visitor.Bunit.Render<Form_Layout>();
@@ -204,40 +199,5 @@ public class AlertsTests(ShopFactory shop)
             if (split < 0 || !raw[..split].Contains("Content-Transfer-Encoding: base64")) return raw;
             return raw[..split] + "\r\n\r\n" + Encoding.UTF8.GetString(Convert.FromBase64String(raw[split..].Trim()));
         }).Where(it => it.Contains(text)).ToArray();
-    }
-
-    /// <summary>A visitor's request to the running shop at a URL (with its cookies), with a bunit context whose JS calls (dialogs, cookies) bunit answers.</summary>
-    private sealed class Visitor : IDisposable
-    {
-        private readonly IServiceScope scope;
-        public BunitContext Bunit { get; } = new();
-        public DefaultHttpContext Http { get; }
-
-        public Visitor(ShopFactory shop, string url, string cookie = null)
-        {
-            scope = shop.Services.CreateScope();
-            var services = scope.ServiceProvider;
-            Http = new DefaultHttpContext { RequestServices = services };
-            if (cookie != null) Http.Request.Headers.Cookie = cookie;
-            var accessor = services.GetRequiredService<IHttpContextAccessor>();
-            accessor.HttpContext = Http;
-            services.GetRequiredService<FrontRequestInfoService>().Resolve("http://localhost" + url);
-            Bunit.JSInterop.Mode = JSRuntimeMode.Loose;
-            Bunit.Services.AddScoped<DevJSRuntime>();
-            Bunit.Services.AddScoped<ModalService>();
-            Bunit.Services.AddScoped(sp => new JavascriptService(sp.GetRequiredService<IJSRuntime>(), accessor));
-            Bunit.Services.AddScoped(sp => new WatchDogService(accessor, sp.GetRequiredService<JavascriptService>(), services.GetRequiredService<ProductService>(), services.GetRequiredService<MessageService>()));
-            Bunit.Services.AddFallbackServiceProvider(services);
-            Bunit.Services.GetRequiredService<NavigationManager>().NavigateTo(url);
-        }
-
-        public string[] Alerts => Bunit.JSInterop.Invocations["webTools.alert"].Select(it => it.Arguments[0]?.ToString()).ToArray();
-
-        public void Dispose()
-        {
-            scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = null;
-            Bunit.Dispose();
-            scope.Dispose();
-        }
     }
 }

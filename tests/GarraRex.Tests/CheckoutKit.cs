@@ -3,33 +3,42 @@ using Bunit;
 using Develope.Contents;
 using Develope.Web.Services;
 using GarraRex.Models.Contents;
+using GarraRex.Services;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.JSInterop;
 
 namespace GarraRex.Tests;
 
 /// <summary>
 /// One visitor of the shop for a test: a DI scope of the running program (its own basket and
-/// order model), the request's URL, optionally a signed-in member, and a bunit context whose
-/// components get the program's real services.
+/// order model), the request's URL and cookies, optionally a signed-in member, and a bunit context
+/// whose components get the program's real services; those that call JS (dialogs, cookies) get bunit's.
 /// </summary>
 public sealed class Visitor : IDisposable
 {
     private readonly IServiceScope scope;
     public BunitContext Bunit { get; } = new();
+    public DefaultHttpContext Http { get; }
 
-    public Visitor(ShopFactory shop, string url = "/katalog/objednavka", Develope.Membership.Models.MembershipUser member = null)
+    public Visitor(ShopFactory shop, string url = "/katalog/objednavka", Develope.Membership.Models.MembershipUser member = null, string cookie = null)
     {
         scope = shop.Services.CreateScope();
         // Develope.Environment.GetService resolves through the request's services.
-        var http = new DefaultHttpContext { RequestServices = scope.ServiceProvider };
+        var http = Http = new DefaultHttpContext { RequestServices = scope.ServiceProvider };
         if (member != null)
             http.User = new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.NameIdentifier, member.UUID), new Claim(ClaimTypes.Name, member.UserName)],
                 CookieAuthenticationDefaults.AuthenticationScheme));
-        Get<IHttpContextAccessor>().HttpContext = http;
+        if (cookie != null) http.Request.Headers.Cookie = cookie;
+        var accessor = Get<IHttpContextAccessor>();
+        accessor.HttpContext = http;
         Get<FrontRequestInfoService>().Resolve("http://localhost" + url);
         Bunit.JSInterop.Mode = JSRuntimeMode.Loose;
+        Bunit.Services.AddScoped<DevJSRuntime>();
+        Bunit.Services.AddScoped<ModalService>();
+        Bunit.Services.AddScoped(sp => new JavascriptService(sp.GetRequiredService<IJSRuntime>(), accessor));
+        Bunit.Services.AddScoped(sp => new WatchDogService(accessor, sp.GetRequiredService<JavascriptService>(), Get<ProductService>(), Get<MessageService>()));
         Bunit.Services.AddFallbackServiceProvider(scope.ServiceProvider);
         Bunit.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().NavigateTo(url);
     }
@@ -37,6 +46,8 @@ public sealed class Visitor : IDisposable
     public T Get<T>() where T : notnull => scope.ServiceProvider.GetRequiredService<T>();
 
     public string Uri => Bunit.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri;
+
+    public string[] Alerts => Bunit.JSInterop.Invocations["webTools.alert"].Select(it => it.Arguments[0]?.ToString()).ToArray();
 
     public void Dispose()
     {

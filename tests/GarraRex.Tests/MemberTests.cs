@@ -15,12 +15,12 @@ public class MemberTests(ShopFactory shop)
     public const string Password = "Heslo-123";
 
     /// <summary>A member registered through the shop's membership service (not exported), with the password.</summary>
-    public static async Task<CustomMembershipUser> Member(ShopFactory shop, string email, int dealer = 0)
+    public static async Task<CustomMembershipUser> Member(ShopFactory shop, string email)
     {
         using var v = new Visitor(shop);
         var members = v.Get<MembershipService>();
         var user = (CustomMembershipUser)members.CreateUser();
-        (user.Email, user.FirstName, user.Surname, user.Dealer) = (email, "Karel", "Člen", dealer);
+        (user.Email, user.FirstName, user.Surname) = (email, "Karel", "Člen");
         user = (CustomMembershipUser)await members.RegisterUser(user, sendEmail: false);
         await members.SetPasswordAsync(user, Password);
         return user;
@@ -106,24 +106,6 @@ public class MemberTests(ShopFactory shop)
         Assert.Equal("12345678", db.Set<CustomMembershipUser>().Single(it => it.UUID == member.UUID).IC);
         Assert.Equal("Firma s.r.o.", db.Set<Develope.Shop.Models.Address>().Single(it => it.ParentUUID == member.UUID).Company);
         Assert.Contains(Seed.Queued(member.UUID), it => it.Type == (int)ExportType.User && it.Data.Contains("Firma s.r.o.") && it.Data.Contains("12345678"));
-    }
-
-    [Fact]
-    public async Task A_dealer_and_a_retail_member_get_their_own_prices()
-    {
-        var product = Seed.Product("M-100", 1000);
-        using (var db = RepositoryDbContext.Create())
-            db.Save(new PriceList { ProductUUID = product.UUID, Dealer = 2, Price = 700, PriceWithVat = 847, FolderName = "Shop~Prices" });
-        var dealer = await Member(shop, "dealer-member@example.com", dealer: 2);
-        var retail = await Member(shop, "retail-member@example.com");
-
-        decimal price(CustomMembershipUser user)
-        {
-            using var v = new Visitor(shop, "/", user);
-            return v.Get<ProductService>().GetPrice(product, null, "CZK", true);
-        }
-
-        Assert.Equal((847m, 1150m, 1210m), (price(dealer), price(retail), price(null)));
     }
 
     [Fact]

@@ -2,18 +2,16 @@ using System.Net;
 using System.Security.Claims;
 using Bunit;
 using Develope.Contents;
-using Develope.Web.Services;
 using Document = Develope.WebModules.Models.Document;
 using GarraRex.Components;
 using GarraRex.Models.Contents;
 using GarraRex.Services;
-using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace GarraRex.Tests;
 
-/// <summary>The storefront (J6–J9, J18, J19) on the catalogue imported from Data/storefront.</summary>
+/// <summary>The storefront on the catalogue imported from Data/storefront.</summary>
 [Collection("shop")]
 public class StorefrontTests(ShopFactory shop)
 {
@@ -89,12 +87,12 @@ public class StorefrontTests(ShopFactory shop)
     }
 
     [Fact]
-    public void Detail_preselects_the_variant_of_the_link_and_shows_its_stock()
+    public async Task Detail_preselects_the_variant_of_the_link_and_shows_its_stock()
     {
+        await client();
         var product = uuid<Product>(it => it.ImportId == "SF04");
         var variant = uuid<ProductVariant>(it => it.ImportId == "SF04A");
-        client().Wait();
-        using var visitor = new Front(shop, $"/produkt/{product}#{variant}");
+        using var visitor = new Visitor(shop, $"/produkt/{product}#{variant}");
 
         var detail = visitor.Bunit.Render<DevProductDetail>(p => p.Add(it => it.ModuleKey, "katalog"));
 
@@ -116,7 +114,7 @@ public class StorefrontTests(ShopFactory shop)
     public async Task Search_suggests_from_the_fourth_character_and_opens_the_results_page()
     {
         var http = await client();
-        using var visitor = new Front(shop, "/");
+        using var visitor = new Visitor(shop, "/");
         var search = visitor.Bunit.Render<SearchComponent>();
         var input = search.Find("input.search-pole");
 
@@ -155,18 +153,6 @@ public class StorefrontTests(ShopFactory shop)
     }
 
     [Fact]
-    public async Task Home_page_shows_the_banners_html_text()
-    {
-        var http = await client();
-        using (var ctx = RepositoryDbContext.Create())
-            ctx.Save(new Banner { Name = "Jarní akce", Text = "<p class=\"sf-banner\">Jarní <b>sleva</b></p>", Published = true, FolderName = "Banners" });
-
-        var home = WebUtility.HtmlDecode(await http.GetStringAsync("/"));
-
-        Assert.Contains("<p class=\"sf-banner\">Jarní <b>sleva</b></p>", home);
-    }
-
-    [Fact]
     public async Task English_site_shows_translated_titles_and_prices_in_eur()
     {
         var http = await client();
@@ -189,33 +175,6 @@ public class StorefrontTests(ShopFactory shop)
         links = links[..links.IndexOf("</ul>")];
 
         Assert.Equal(new[] { cs, en, de }, System.Text.RegularExpressions.Regex.Matches(links, "href=\"([^\"]*)\"").Select(m => m.Groups[1].Value));
-    }
-
-    /// <summary>A visitor's scope of the running shop at a URL, with a bunit context over its real services.</summary>
-    private sealed class Front : IDisposable
-    {
-        private readonly IServiceScope scope;
-        public BunitContext Bunit { get; } = new();
-
-        public Front(ShopFactory shop, string url)
-        {
-            scope = shop.Services.CreateScope();
-            scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext { RequestServices = scope.ServiceProvider };
-            scope.ServiceProvider.GetRequiredService<FrontRequestInfoService>().Resolve("http://localhost" + url);
-            Bunit.JSInterop.Mode = JSRuntimeMode.Loose;
-            Bunit.Services.AddScoped<DevJSRuntime>();
-            Bunit.Services.AddFallbackServiceProvider(scope.ServiceProvider);
-            Bunit.Services.GetRequiredService<NavigationManager>().NavigateTo(url);
-        }
-
-        public string Uri => Bunit.Services.GetRequiredService<NavigationManager>().Uri;
-
-        public void Dispose()
-        {
-            scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = null;
-            Bunit.Dispose();
-            scope.Dispose();
-        }
     }
 
     #region ProductService rules

@@ -104,7 +104,7 @@ namespace Develope.Shop.Models.Editables
         public OrderEditable(Develope.Shop.Services.OrderService orderService) { this.orderService = orderService; }
 
         public override string Title => "Objednávky";
-        protected override IEnumerable<string> FieldNames => new[] { "Number", "Date", "OrderState", "Email", "FullName", "PriceTotal", "Paid", "IC", "DIC", "Description" };
+        protected override IEnumerable<string> FieldNames => new[] { "Number", "Date", "OrderState", "Email", "FullName", "PriceTotal", "IC", "DIC", "Description" };
         protected override IEnumerable<string> GridNames => new[] { "Number", "Date", "OrderState", "Email", "FullName", "PriceTotal" };
 
         public override async Task SaveAsync(object item, EditableContext context)

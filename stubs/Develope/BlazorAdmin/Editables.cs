@@ -13,11 +13,10 @@ namespace Develope.Web.Models
 {
     public enum GridFieldType { Text, Integer, Decimal, Date, Bool }
 
-    /// <summary>What an editable works in: the request's services, the site and repository.</summary>
+    /// <summary>What an editable works in: the request's services and repository.</summary>
     public class EditableContext
     {
         public IServiceProvider Services { get; set; }
-        public string SiteName { get; set; } = "base";
         public string Repository { get; set; } = "base";
     }
 
@@ -58,7 +57,6 @@ namespace Develope.Web.Models
 
         public Type ContentType { get; }
         public IReadOnlyList<PropertyInfo> Path { get; }
-        public Type ValueType => Path[^1].PropertyType;
         public string Name { get; set; }
         public string Title { get; set; }
         public string Group { get; set; }

@@ -14,7 +14,6 @@ namespace Develope.Extensions
         public static IServiceCollection AddDevelope(this IServiceCollection services, IConfiguration configuration)
         {
             services.AddHttpContextAccessor();
-            addCore(services, configuration);
             addWeb(services, configuration);
             addShop(services, configuration);
             addMembership(services, configuration);
@@ -47,7 +46,6 @@ namespace Develope.Extensions
             return app;
         }
 
-        static partial void addCore(IServiceCollection services, IConfiguration configuration);
         static partial void addWeb(IServiceCollection services, IConfiguration configuration);
         static partial void addShop(IServiceCollection services, IConfiguration configuration);
         static partial void addMembership(IServiceCollection services, IConfiguration configuration);

@@ -12,7 +12,7 @@ using Microsoft.AspNetCore.Http;
 
 namespace Develope.Payments
 {
-    public enum PaymentState { Unknown = 0, Unpaid = 1, Paid = 2, Cancelled = 3 }
+    public enum PaymentState { Unknown = 0, Unpaid = 1 }
 }
 
 namespace Develope.Payments.CSOB.Contents
@@ -26,7 +26,6 @@ namespace Develope.Payments.CSOB.Contents
         public decimal Amount { get; set; }
         public string Currency { get; set; }
         public string Text { get; set; }
-        public DateTime Created { get; set; }
         public PaymentState State { get; set; } = PaymentState.Unpaid;
 
         [System.Text.Json.Serialization.JsonIgnore]
@@ -76,7 +75,6 @@ namespace Develope.Payments.CSOB
                 Amount = Math.Round((order.PriceTotal ?? 0) / (order.CurrencyRate is > 0 ? order.CurrencyRate.Value : 1), 2),
                 Currency = order.Currency,
                 Text = OrderText,
-                Created = DateTime.Now,
             };
             payment.Save();
             order.PaySystemCode = payment.PayId;
@@ -100,8 +98,5 @@ namespace Develope.Payments.CSOB
                 throw new InvalidOperationException("Platba objednávky nebyla u brány založena.");
             return Task.FromResult(Develope.Payments.CSOB.Services.CSOBGatewayPage.PathPrefix + order.PaySystemCode);
         }
-
-        public virtual Task<PaymentState> GetPaymentState(Order order)
-            => Task.FromResult(new CSOBPayment { PayId = order.PaySystemCode ?? "" }.AsActual()?.State ?? PaymentState.Unknown);
     }
 }

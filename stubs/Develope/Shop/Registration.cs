@@ -26,8 +26,6 @@ namespace Develope.Extensions
             services.TryAddScoped<PaymentService>();
             services.TryAddScoped<OrderModelValidator>();
             services.AddScoped<Shop.Services.Interfaces.IPaymentProvider, Payments.CSOB.CSOBPaymentService>();
-            services.TryAddScoped(sp => (Payments.CSOB.CSOBPaymentService)sp.GetServices<Shop.Services.Interfaces.IPaymentProvider>()
-                .First(it => it is Payments.CSOB.CSOBPaymentService));
         }
 
         static partial void useShop(WebApplication app)

@@ -30,14 +30,6 @@ namespace Develope.Sites
         public override bool Equals(object obj) => obj is Site s && string.Equals(s.FullName, FullName, StringComparison.OrdinalIgnoreCase);
         public override int GetHashCode() => (FullName ?? "").ToLowerInvariant().GetHashCode();
         public override string ToString() => FullName;
-
-        /// <summary>The sites the stand-in creates when none are stored.</summary>
-        public static IEnumerable<Site> Defaults => new[]
-        {
-            new Site("base") { Title = "GarraRex", Language = "cs", UrlPrefix = "" },
-            new Site("base~en") { Title = "GarraRex EN", Language = "en", UrlPrefix = "/en" },
-            new Site("base~de") { Title = "GarraRex DE", Language = "de", UrlPrefix = "/de" },
-        };
     }
 
     /// <summary>A text of a site, created with its default text on first use (App_Data/labels.json, key "site:key").</summary>
@@ -74,7 +66,7 @@ namespace Develope.Sites
         {
             var file = new Site("base").PersistFile;
             var sites = PersistableStore.ReadAll<Site>(file).Where(it => it?.FullName != null).ToList();
-            return sites.Count > 0 ? sites : Site.Defaults.ToList();
+            return sites;
         }
 
         public Site GetSite(string fullName)
@@ -101,18 +93,12 @@ namespace Develope.Sites
 
 namespace Develope.Sites.Models
 {
-    /// <summary>A site with the URL of the current page on it (language switch).</summary>
-    public class SiteUrl
-    {
-        public Develope.Sites.Site Site { get; set; }
-        public string Url { get; set; }
-    }
+    /// <summary>Named by the shop's imports only.</summary>
+    public class SiteUrl { }
 }
 
 namespace Develope.Sites.Services.Interfaces
 {
-    public interface ISiteProvider
-    {
-        Develope.Sites.Site CurrentSite { get; }
-    }
+    /// <summary>Named by the shop's imports only.</summary>
+    public interface ISiteProvider { }
 }

@@ -54,10 +54,6 @@ namespace Develope.Extensions
 
         static partial void useWeb(WebApplication app)
         {
-            // the three sites when none are stored, so the front answers before any data exists
-            if (!System.IO.File.Exists(new Site("base").PersistFile))
-                foreach (var site in Site.Defaults) site.Save();
-
             // wwwroot's files (images under /files) and the build's static assets (blazor.web.js, _content/Develope/...) in any
             // environment, served before routing so the front's catch-all page does not take their paths
             if (!app.Environment.IsDevelopment())

@@ -19,34 +19,18 @@ namespace Develope.Exceptions
 
 namespace Develope.Web.Enums
 {
-    /// <summary>Where a module of a page is rendered.</summary>
-    public enum PageZone { Header, Left, Content, Footer }
+    /// <summary>Named by the shop's imports only.</summary>
+    public enum PageZone { }
 }
 
 namespace Develope.Web.SmartContents
 {
-    /// <summary>A content that has its own URL key.</summary>
-    public interface IUserKeyContent
-    {
-        string UserKey { get; }
-    }
+    /// <summary>Named by the shop's imports only.</summary>
+    public interface IUserKeyContent { }
 }
 
 namespace Develope.Web.Mapping
 {
-    /// <summary>Copies the public properties of one object onto another of the same names.</summary>
-    public static class PropertyMapper
-    {
-        public static TTarget Map<TTarget>(object source, TTarget target)
-        {
-            if (source == null || target == null) return target;
-            foreach (var p in source.GetType().GetProperties())
-            {
-                var t = typeof(TTarget).GetProperty(p.Name);
-                if (t != null && t.CanWrite && p.CanRead && t.PropertyType.IsAssignableFrom(p.PropertyType))
-                    t.SetValue(target, p.GetValue(source));
-            }
-            return target;
-        }
-    }
+    /// <summary>Named by the shop's imports only.</summary>
+    public static class PropertyMapper { }
 }

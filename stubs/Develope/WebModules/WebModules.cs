@@ -1,4 +1,4 @@
-// Stand-in for the Develope CMS framework: names shared by the web modules, and an empty template.
+// Stand-in for the Develope CMS framework: names shared by the web modules.
 namespace Develope.WebModules
 {
     public static class WebModuleCategories
@@ -10,6 +10,6 @@ namespace Develope.WebModules
 
 namespace Develope.WebModules.Implementations
 {
-    /// <summary>A template that changes nothing: the module renders its own markup.</summary>
-    public class EmptyTemplate : Develope.Web.Components.TemplateContainer { }
+    /// <summary>Named by the shop's imports only.</summary>
+    public class EmptyTemplate { }
 }

@@ -25,11 +25,4 @@ namespace Develope.Shop.EventBus
         public OrderUpdateEvent(IOrderModel model) { Model = model; }
         public IOrderModel Model { get; }
     }
-
-    public class OrderStateChangedEvent
-    {
-        public Order Order { get; set; }
-        public string OldState { get; set; }
-        public string NewState { get; set; }
-    }
 }

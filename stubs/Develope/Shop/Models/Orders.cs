@@ -67,7 +67,6 @@ namespace Develope.Shop.Models
         public decimal? PriceTotal { get; set; }
         /// <summary>The payment gateway's id of this order's payment.</summary>
         public string PaySystemCode { get; set; }
-        public bool Paid { get; set; }
         public string AddressUUID { get; set; }
         public string DeliveryAddressUUID { get; set; }
 

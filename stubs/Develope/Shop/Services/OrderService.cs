@@ -215,7 +215,6 @@ namespace Develope.Shop.Services
         /// <summary>Stores the new state and mails the customer about it.</summary>
         public virtual async Task ChangeOrderStateAsync(Order order, string orderState, bool sendMails = true)
         {
-            var old = order.OrderState;
             using (var db = RepositoryDbContext.Create(order.Repository ?? options.RepositoryName))
             {
                 var stored = db.Set<Order>().FirstOrDefault(it => it.UUID == order.UUID)
@@ -229,7 +228,6 @@ namespace Develope.Shop.Services
                 var config = GetConfig(order.OrderSite, order.ModuleKey ?? options.DefaultModuleKey);
                 await sendOrderMail(order, config.OrderStateMailUUID);
             }
-            if (eventBus != null) await eventBus.PublishAsync(new OrderStateChangedEvent { Order = order, OldState = old, NewState = orderState });
         }
 
         /// <summary>Sends the order mail of the MailConfig (when one is set up for the site) to the customer.</summary>

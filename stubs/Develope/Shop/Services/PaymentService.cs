@@ -31,6 +31,5 @@ namespace Develope.Shop.Services.Interfaces
         string Key { get; }
         System.Threading.Tasks.Task NewOrder(Develope.Shop.Models.Order order, bool save = true);
         System.Threading.Tasks.Task<string> GetPayUrl(Develope.Shop.Models.Order order);
-        System.Threading.Tasks.Task<Develope.Payments.PaymentState> GetPaymentState(Develope.Shop.Models.Order order);
     }
 }

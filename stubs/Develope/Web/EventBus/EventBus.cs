@@ -42,12 +42,6 @@ namespace Develope.Web.EventBus
 
 namespace Develope.Web.Configs
 {
-    /// <summary>The front's settings (section "Develope").</summary>
-    public class FrontOptions
-    {
-        /// <summary>E-mails of the members who administer the web, separated by ',' or ';'.</summary>
-        public string AdminEmails { get; set; }
-        /// <summary>Who receives posted forms when no MailConfig says otherwise.</summary>
-        public string FormRecipient { get; set; }
-    }
+    /// <summary>Named by the shop's imports only.</summary>
+    public class FrontOptions { }
 }
