@@ -45,7 +45,7 @@ namespace Develope.Contents
             connection = new SqliteConnection(new SqliteConnectionStringBuilder(ConnectionString) { ForeignKeys = false }.ToString());
             // text is ordered and compared as Czech does, case-insensitively, and lower() knows Czech letters
             connection.CreateCollation(Collation, (a, b) => czech.CompareInfo.Compare(a, b, CompareOptions.IgnoreCase));
-            connection.CreateFunction("lower", (string text) => text?.ToLower(czech), isDeterministic: true);
+            connection.CreateFunction("lower", (string text) => text?.ToLowerInvariant(), isDeterministic: true);
         }
 
         private const string Collation = "CZECH_CI";

@@ -25,7 +25,7 @@ namespace Develope.Web.Services
             term = (term ?? "").Trim();
             if (term.Length == 0) return new PagedList<T>(Array.Empty<T>(), page, size, 0);
             var lang = (index ?? "").Contains('_') ? index.Substring(index.LastIndexOf('_') + 1) : null;
-            var words = term.ToLower(System.Globalization.CultureInfo.GetCultureInfo("cs-CZ")).Split(new[] { ' ', '+' }, StringSplitOptions.RemoveEmptyEntries);
+            var words = term.ToLowerInvariant().Split(new[] { ' ', '+' }, StringSplitOptions.RemoveEmptyEntries);
 
             using var ctx = RepositoryDbContext.Create(repository);
             IQueryable<T> query = ctx.Set<T>();
