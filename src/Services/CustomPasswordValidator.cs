@@ -7,10 +7,13 @@ namespace GarraRex.Services
 {
     public class CustomPasswordValidator : IPasswordValidator<MembershipUser>
     {
+        private static readonly AsyncLocal<bool> disablePasswordPolicy = new AsyncLocal<bool>();
+
         /// <summary>
-        /// Static switch; turning it on skips password rules for every user in the process.
+        /// Turning it on skips password rules only for the calls that the code which turned it on
+        /// makes (its own async flow), not for other users' requests running at the same time.
         /// </summary>
-        public static bool DisablePasswordPolicy = false;
+        public static bool DisablePasswordPolicy { get => disablePasswordPolicy.Value; set => disablePasswordPolicy.Value = value; }
 
         private PasswordValidator<MembershipUser> passwordValidator;
 

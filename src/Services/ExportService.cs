@@ -230,6 +230,7 @@ namespace GarraRex.Services
                                 // ParentUUID is written.
                                 foreach (var itemToRemove in export)
                                     db.Remove(itemToRemove);
+                                db.SaveChanges();
 
                                 break;
                             case ExportType.Payed:
@@ -250,6 +251,7 @@ namespace GarraRex.Services
 
                                 foreach (var itemToRemove in export)
                                     db.Remove(itemToRemove);
+                                db.SaveChanges();
                                 break;
                             case ExportType.User:
                                 if (checkFilesExistsAny("adresar"))
@@ -269,13 +271,14 @@ namespace GarraRex.Services
 
                                 foreach (var itemToRemove in export)
                                     db.Remove(itemToRemove);
+                                db.SaveChanges();
 
                                 break;
                         }
 
                     }
-                    // This runs once, after all files are written. If any step throws, nothing is
-                    // removed and the whole queue is exported again next time.
+                    // Each type's rows are removed as soon as its files are written, so a later type
+                    // that throws does not have them exported again.
                     db.SaveChanges();
                 }
             });
@@ -355,7 +358,7 @@ namespace GarraRex.Services
                 hl_row.Prijemce_Ulice = order.DeliveryAddress.Street.LimitLength(40);
                 hl_row.Prijemce_Mesto = order.DeliveryAddress.City.LimitLength(40);
                 hl_row.Prijemce_Psc = order.DeliveryAddress.PostCode.LimitLength(5);
-                hl_row.Prijemce_Zeme = order.Address.Country.LimitLength(40);
+                hl_row.Prijemce_Zeme = order.DeliveryAddress.Country.LimitLength(40);
             }
 
             data.Rad_obj_row = new List<Rad_obj_row>();

@@ -100,9 +100,9 @@ public abstract class ImportExportBase
                     Image = ImportImage(imgSource, "products-gallery"),
                     Repository = product.Repository
                 };
-                // ImportImage returns null only for a blank name, which the filter above already
-                // removes, so this mainly guards against empty stored paths.
-                if (!string.IsNullOrWhiteSpace(i.Image))
+                // ImportImage gives the URL even when the file is in neither the shop nor abf3; such
+                // an image is not saved, so a later run imports it once the file is there.
+                if (!string.IsNullOrWhiteSpace(i.Image) && File.Exists(Develope.Environment.Current.MapVirtualPath(i.Image)))
                 {
                     ctx.Save(i);
                 }

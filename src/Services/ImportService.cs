@@ -140,6 +140,8 @@ namespace GarraRex.Services
             {
                 ex = importException;
                 ExceptionHelper.LogException<ImportService>(ex);
+                // The page that started the import shows the warnings, so the failure goes there too.
+                Warnings.AppendLine($"ERROR: {ex.Message}");
             }
 
             var importLogFile = ex == null ? "import" : "import-ERROR";
@@ -423,8 +425,9 @@ namespace GarraRex.Services
             translate(product, it => it.ShortText, "en", item.Popis_a);
             translate(product, it => it.ShortText, "de", item.Popis_n);
 
-            translate(product, it => it.Text, "en", item.Dlouhy_popis_a + "<br/><br/>" + item.Popis_akce_a);
-            translate(product, it => it.Text, "de", item.Dlouhy_popis_n + "<br/><br/>" + item.Popis_akce_n);
+            // With neither part translated, no translation is stored and the base text is shown.
+            translate(product, it => it.Text, "en", string.IsNullOrEmpty(item.Dlouhy_popis_a + item.Popis_akce_a) ? null : item.Dlouhy_popis_a + "<br/><br/>" + item.Popis_akce_a);
+            translate(product, it => it.Text, "de", string.IsNullOrEmpty(item.Dlouhy_popis_n + item.Popis_akce_n) ? null : item.Dlouhy_popis_n + "<br/><br/>" + item.Popis_akce_n);
 
             // These are the product's current extra "catalog" categories. Entries matched by Char5
             // are removed from the list, and whatever remains is unlinked below.
@@ -441,7 +444,7 @@ namespace GarraRex.Services
                     var tree = ctx.Set<Tree>().Where(it => it.ImportId.ToLower() == skupina).FirstOrDefault();
                     if (tree == null)
                     {
-                        Warnings.AppendLine($"Nenalezena další kategorie id '{(item.Skupina ?? "NULL")}' pro produkt {item.Artikl} {item.Nazev}");
+                        Warnings.AppendLine($"Nenalezena další kategorie id '{skupina}' pro produkt {item.Artikl} {item.Nazev}");
                     }
                     else
                     {
@@ -468,14 +471,16 @@ namespace GarraRex.Services
                 {6, item.Soubor6 }
             };
 
+            // A slot's existing document is updated from its new value, or removed when the slot
+            // becomes empty.
             foreach (var doc in docs)
             {
-                if (!string.IsNullOrWhiteSpace(doc.Value))
+                var pDoc = ctx.Set<Document>().Where(it => it.ParentUUID == product.UUID && it.Title == doc.Key.ToString()).FirstOrDefault();
+                if (!string.IsNullOrWhiteSpace(doc.Value) || pDoc != null)
                 {
-                    var pDoc = ctx.Set<Document>().Where(it => it.ParentUUID == product.UUID && it.Title == doc.Key.ToString()).FirstOrDefault();
-                    if (pDoc == null)
+                    if (!string.IsNullOrWhiteSpace(doc.Value))
                     {
-                        pDoc = new Document() { ParentUUID = product.UUID, FolderName = "Products~katalog~Documents", Repository = product.Repository, Title = doc.Key.ToString() };
+                        pDoc ??= new Document() { ParentUUID = product.UUID, FolderName = "Products~katalog~Documents", Repository = product.Repository, Title = doc.Key.ToString() };
                         if (!string.IsNullOrWhiteSpace(doc.Value))
                         {
                             // A value containing "<" is treated as inline HTML text rather than a
@@ -936,7 +941,7 @@ namespace GarraRex.Services
                             Surname = item.Prijmeni,
                             MembershipUUID = "base",
                             FolderName = "Membership~Users",
-                            CisloFirmy = item.Stredisko + "_" + item.C_firmy.PadLeft(6, '0')
+                            CisloFirmy = string.IsNullOrEmpty(item.C_firmy) ? null : item.Stredisko + "_" + item.C_firmy.PadLeft(6, '0')
                         };
 
                         try
@@ -955,9 +960,9 @@ namespace GarraRex.Services
                                     catch
                                     {
                                         lowPassword++;
-                                        // This is a static flag shared by everything that
-                                        // validates passwords. The finally block below always
-                                        // turns it back on.
+                                        // The switch holds only for this import's own calls,
+                                        // not for other requests. The finally block below
+                                        // always turns the rules back on.
                                         CustomPasswordValidator.DisablePasswordPolicy = true;
                                         try
                                         {
@@ -1073,7 +1078,7 @@ namespace GarraRex.Services
         }
         /// <summary>
         /// Countries are kept in a static dictionary keyed by the upper-case ISO code (Char1),
-        /// which is then written out as JSON. Only change code 3 deletes here.
+        /// which is then written out as JSON. Change codes 3 and 4 delete here.
         /// </summary>
         public void ImportGlobalsCountries(string path)
         {
@@ -1083,7 +1088,7 @@ namespace GarraRex.Services
             {
                 var oldRow = CountryService.Countries.Values.FirstOrDefault(it => it.C_zeme == row.C_zeme);
 
-                if (row.Zmena == 3) // delete
+                if (isDelete(row.Zmena))
                 {
                     if (oldRow != null)
                         CountryService.Countries.Remove(oldRow.Char1);
@@ -1111,10 +1116,12 @@ namespace GarraRex.Services
                     continue;
                 }
 
-                // When the ISO code changes, the entry under the old key is not removed, so both
-                // keys point at a country.
+                // When the ISO code changes, the entry under the old key is removed.
                 if (oldRow != null && oldRow.Char1 != row.Char1)
+                {
                     Warnings.AppendLine($"Stát {row.C_zeme} změna ISO kódu z {oldRow.Char1} na {row.Char1}");
+                    CountryService.Countries.Remove(oldRow.Char1);
+                }
 
                 CountryService.Countries.SetValue(row.Char1.ToUpper(), row);
             }

@@ -56,10 +56,11 @@ namespace GarraRex.Services
 					// to the file, unless ignoreContents skips that lookup.
 					if (ignoreContents || !GetContentsWithImage(path2).Any())
 						source.CopyTo(dest.FullName);
+					else
+						continue;
 				}
-				// The source is removed even when no copy was made, whether the destination
-				// already existed or the image is still in use, so each listed file is processed
-				// once.
+				// The source is removed once the destination has the file; an image still in use
+				// and not copied stays in old.
 				source.Delete();
 			}
 		}

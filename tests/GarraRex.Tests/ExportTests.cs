@@ -17,6 +17,11 @@ public class ExportTests(ShopFactory shop)
     {
         await exportEarlierQueue();
         var order = Abf.SaveOrder("E3-000001");
+        using (var ctx = RepositoryDbContext.Create())
+        {
+            order.DeliveryAddressUUID = ctx.Save(new Address { Name = "Jan", Surname = "Malý", Street = "Hlavná 1", City = "Bratislava", PostCode = "81101", Country = "SK" }).UUID;
+            ctx.Save(order);
+        }
         await queue(order);
 
         var log = await shop.ImportHacker();
@@ -24,6 +29,7 @@ public class ExportTests(ShopFactory shop)
         Assert.Contains("Export ended.", log);
         Assert.Equal(["E3-000001"], Abf.Values(HlObj, "web_objednavka_id"));
         Assert.Equal("Eva Malá|Dlouhá 1|Praha|242.00|1", Abf.Row(HlObj, "jmeno_prijmeni", "ulice", "mesto", "castka", "kod_meny"));
+        Assert.Equal("Hlavná 1|Bratislava|SK", Abf.Row(HlObj, "prijemce_ulice", "prijemce_mesto", "prijemce_zeme"));
         Assert.Equal("E3-000001P|2|21|100.00|121.00", Abf.Row(RadObj, "c_zbozi", "mnoz", "sazba", "cena_bd", "cena_d"));
         Assert.Contains(Directory.GetFiles(shop.Out("bak"), "hl_obj_*.xml"), it => File.ReadAllText(it) == File.ReadAllText(HlObj));
         Assert.Contains(Directory.GetFiles(shop.Out("bak"), "rad_obj_*.xml"), it => File.ReadAllText(it) == File.ReadAllText(RadObj));

@@ -27,7 +27,8 @@ public class ImportTests(ShopFactory shop)
         config.Save();
         Abf.SaveOrder("J1-000001");
         Abf.SaveOrder("J1-000002");
-        Abf.Write(Path.Combine(shop.Abf, "foto", "j1p1.jpg"));
+        foreach (var image in new[] { "j1p1.jpg", "j1p1-2.jpg", "j1v1-a.jpg", "j1p2-a.jpg" })   // j1p2-b.jpg is missing
+            Abf.Write(Path.Combine(shop.Abf, "foto", image));
         var files = shop.DropSet("2_1");
 
         var log = await shop.ImportHacker();
@@ -36,7 +37,7 @@ public class ImportTests(ShopFactory shop)
         Assert.All(files, it => Assert.Contains($"Processing file {it}", log));
         Assert.All(files, it => Assert.True(File.Exists(shop.In("bak", it)) && !File.Exists(shop.In(it))));
         foreach (var stat in new[] { "3 categories from 3", "2 products from 2", "1 variants from 1", "1 related products from 1", "1 parameters from 1",
-                     "1 parameter values from 1", "2 users values from 2 low password policy: 1 empty password: 0" })
+                     "1 parameter values from 1", "3 users values from 3 low password policy: 1 empty password: 0" })
             Assert.Contains("Imported/updates " + stat, log);
         Assert.Contains("Import Ok.", log);
         foreach (var warning in new[] { "Stát 902 nemá ISO kód", "Stát 903 nemá název", "Stát 904 má duplicitní ISO kód s 901" })
@@ -66,13 +67,14 @@ public class ImportTests(ShopFactory shop)
         Assert.Contains("en:Title=Mower", ctx.Translations(p1));
         Assert.Contains("de:Title=Mäher", ctx.Translations(p1));
         Assert.Contains("en:ShortText=Short text", ctx.Translations(p1));
+        Assert.DoesNotContain(ctx.Translations(p1), it => it.StartsWith("en:Text="));
         Assert.Equal(["2000000", "2020000"], ctx.GetCategories<Product, Tree>(p1, "catalog").Select(it => it.ImportId).Order());
         Assert.Equal("/files/shop-images/products/j1p1.jpg", p1.Image);
         Assert.True(File.Exists(Develope.Environment.Current.MapVirtualPath(p1.Image)));
         Assert.False(File.Exists(Path.Combine(shop.Abf, "foto", "j1p1.jpg")));
         string[] gallery(Product p) => ctx.Set<GalleryImage>().Where(it => it.ParentUUID == p.UUID).Select(it => it.Image).AsEnumerable().Select(Path.GetFileName).Order().ToArray();
         Assert.Equal(["j1p1-2.jpg", "j1v1-a.jpg"], gallery(p1));
-        Assert.Equal(["j1p2-a.jpg", "j1p2-b.jpg"], gallery(p2));
+        Assert.Equal(["j1p2-a.jpg"], gallery(p2));
         Assert.Equal([("1", "https://example.com/navod.pdf", null), ("2", null, "<p>Záruka</p>")],
             ctx.Set<Document>().Where(it => it.ParentUUID == p1.UUID).OrderBy(it => it.Title).Select(it => ValueTuple.Create(it.Title, it.FileName, it.Text)).ToArray());
 
@@ -99,6 +101,7 @@ public class ImportTests(ShopFactory shop)
         Assert.Equal(("10_000201", 3, "12345678", "CZ12345678", "Jan"), (user.CisloFirmy, user.Dealer, user.IC, user.DIC, user.FirstName));
         var address = ctx.Set<Address>().Single(it => it.ParentUUID == user.UUID);
         Assert.Equal(("J1 s.r.o.", "Polní 1", "Brno", "60200", "CZ", "777111222"), (address.Company, address.Street, address.City, address.PostCode, address.Country, address.Phone));
+        Assert.StartsWith("88_", ctx.Set<CustomMembershipUser>().Single(it => it.Email == "j1c@garrarex.test").CisloFirmy);   // no company number: the shop's own
         await shop.WithServices(async services =>
         {
             var membership = services.GetRequiredService<MembershipService>();
@@ -144,6 +147,7 @@ public class ImportTests(ShopFactory shop)
             Assert.Equal(4, ctx.Set<Product>().Count(it => it.ImportId.StartsWith("D3P")));
             Assert.Single(ctx.Set<ProductPrice>().Where(it => it.ImportId == "10_301_D3P3"));
             Assert.Single(ctx.Set<RelatedProduct>().Where(it => it.Title == "D3P4"));
+            Assert.Equal(2, ctx.Set<Document>().Count(it => it.ParentUUID == ctx.Set<Product>().Single(p => p.ImportId == "D3P3").UUID));
         }
         var files = shop.DropSet("3_2");
 
@@ -162,6 +166,7 @@ public class ImportTests(ShopFactory shop)
             Assert.Empty(ctx.Set<ParameterValue>().Where(it => it.ParentUUID == p3.UUID));
             Assert.Empty(ctx.Set<RelatedProduct>().Where(it => it.ProductUUID == p3.UUID || it.ProductUUID == p4.UUID));
             Assert.Empty(ctx.Set<ProductPrice>().Where(it => it.ImportId == "10_301_D3P3"));
+            Assert.Equal([("1", "https://example.com/d3-novy.pdf")], ctx.Set<Document>().Where(it => it.ParentUUID == p3.UUID).Select(it => ValueTuple.Create(it.Title, it.FileName)).ToArray());
         }
     }
 
@@ -191,9 +196,10 @@ public class ImportTests(ShopFactory shop)
         shop.DropSet("5_1");
         try
         {
-            await shop.ImportHacker();
+            var log = await shop.ImportHacker();
             await shop.ImportHacker();
 
+            Assert.Contains("ERROR: " + error, log);
             Assert.True(File.Exists(shop.In("techlink_5_1.xml")));
             Assert.False(File.Exists(shop.In("bak", "techlink_5_1.xml")));
             Assert.EndsWith("-import-ERROR.log", Assert.Single(shop.BakLogs(error)));

@@ -25,9 +25,8 @@ public class MaintenanceTests(ShopFactory shop)
         Assert.Contains($"Soubor '{abf("old", "j4-none.jpg")}' neexistuje.", log);
         Assert.EndsWith("Completed.", log.Trim());
         Assert.Equal([true, false, true], listed.Select(it => File.Exists(abf("foto", it))));
-        Assert.Empty(Directory.GetFiles(abf("old"), "j4-*"));
+        Assert.Equal([abf("old", "j4-used.jpg")], Directory.GetFiles(abf("old"), "j4-*"));   // in use: kept for later
 
-        Abf.Write(abf("old", "j4-used.jpg"));
         File.WriteAllLines(abf("obrazek.txt"), ["j4-used.jpg"]);
         File.Delete(abf("obrazek_skupiny.txt"));
 

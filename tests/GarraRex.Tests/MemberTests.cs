@@ -117,6 +117,14 @@ public class MemberTests(ShopFactory shop)
 
         var refused = await Assert.ThrowsAsync<InvalidOperationException>(() => members.SetPasswordAsync(member, "abc"));
         Assert.Contains("Passwords must be at least 6 characters.", refused.Message);
+
+        // An import that switched the rules off at the same time does not switch them off here.
+        var (importSwitched, importDone) = (new TaskCompletionSource(), new TaskCompletionSource());
+        var import = Task.Run(async () => { CustomPasswordValidator.DisablePasswordPolicy = true; importSwitched.SetResult(); await importDone.Task; });
+        await importSwitched.Task;
+        await Assert.ThrowsAsync<InvalidOperationException>(() => members.SetPasswordAsync(member, "abc"));
+        importDone.SetResult();
+        await import;
         try
         {
             CustomPasswordValidator.DisablePasswordPolicy = true;
