@@ -24,6 +24,7 @@ replace<Develope.Web.Services.PageService, CustomPageService>(services);
 replace<Develope.Shop.Services.OrderModelValidator, CustomOrderModelValidator>(services);
 services.RemoveAll<IPasswordValidator<MembershipUser>>();
 services.AddScoped<IPasswordValidator<MembershipUser>, CustomPasswordValidator>();
+services.AddScoped<FluentValidation.IValidator<CustomMembershipUser>, CustomMembershipUserValidator>();
 services.AddScoped<ImportService>();
 services.AddScoped<ExportService>();
 services.AddScoped<MaintenanceService>();

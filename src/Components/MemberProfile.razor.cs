@@ -507,8 +507,8 @@ public class MemberProfile : FrontComponentBase
                     __builder.AddMarkupContent(50, "\r\n\r\n                    ");
                     __builder.OpenElement(51, "button");
                     __builder.AddAttribute(52, "class", "save");
-                    // Save lives outside the EditForm and runs as a plain click. Validation does
-                    // not block it.
+                    // Save lives outside the EditForm and runs as a plain click; it validates the
+                    // form itself.
                     __builder.AddAttribute(53, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, saveChanges));
                     __builder.AddContent(54, RawLabelString("Uložit změny", "front", true));
                     __builder.CloseElement();
@@ -601,11 +601,12 @@ public class MemberProfile : FrontComponentBase
 
     /// <summary>
     /// Saves the address first, then the user, in one SaveChanges call. After that it shows the
-    /// confirmation and exports the saved data. If user is null, the method does nothing.
+    /// confirmation and exports the saved data. If user is null or the form is not valid (its
+    /// messages are then shown), the method saves nothing.
     /// </summary>
     protected void saveChanges(MouseEventArgs e)
     {
-        if (user != null)
+        if (user != null && fluentValidationValidator.Validate())
         {
             // Uses the user's own repository, falling back to "base".
             using (var dbContext = RepositoryDbContext.Create(user.Repository ?? "base"))

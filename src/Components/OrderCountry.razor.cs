@@ -277,8 +277,9 @@ namespace GarraRex.Components
             Boolean save = false;
             CustomOrderModel m = (CustomOrderModel)(object)Model;
             // A null location defaults to the home country, but an empty string is kept, so a
-            // customer midway through picking an EU country is not reset.
-            if (null == m.DeliveryLocation)
+            // customer midway through picking an EU country is not reset. A model not loaded yet
+            // is left alone.
+            if (null != m && null == m.DeliveryLocation)
             {
                 m.DeliveryLocation = "CZ";
             }

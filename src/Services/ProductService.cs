@@ -225,9 +225,10 @@ namespace GarraRex.Services;
                 if (product.Documents.Any(it => string.IsNullOrWhiteSpace(it.FileName))) // je-li FileName == null pak je to odkaz
                     yield return new("video", "Video");
 
-            if (Actions.ContainsKey(product.ProductAction ?? ""))
+            // The action may be stored with surrounding '|' characters (see GetSpecialTrees).
+            if (Actions.ContainsKey(product.ProductAction?.Trim('|') ?? ""))
             { // novinky, akce, vyprodej
-                yield return Actions.First(it => it.Key == product.ProductAction!);
+                yield return Actions.First(it => it.Key == product.ProductAction!.Trim('|'));
             }
         }
 
@@ -252,9 +253,9 @@ namespace GarraRex.Services;
 
         private IQueryable<Product> filterAction(RepositoryDbContext ctx, IQueryable<Product> query, string? action)
         {
-            // Compares the whole ProductAction value, so a null argument selects products with no
-            // action.
-            return query.Where(it => it.ProductAction == action);
+            // Compares the whole ProductAction value, bare or within the '|' characters it may be
+            // stored with, so a null argument selects products with no action.
+            return query.Where(it => it.ProductAction == action || it.ProductAction == "|" + action + "|");
         }
 
         /// <summary>

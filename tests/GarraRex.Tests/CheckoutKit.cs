@@ -39,6 +39,8 @@ public sealed class Visitor : IDisposable
         Bunit.Services.AddScoped<ModalService>();
         Bunit.Services.AddScoped(sp => new JavascriptService(sp.GetRequiredService<IJSRuntime>(), accessor));
         Bunit.Services.AddScoped(sp => new WatchDogService(accessor, sp.GetRequiredService<JavascriptService>(), Get<ProductService>(), Get<MessageService>()));
+        // A component's own IServiceProvider is bunit's, which does not look further for the program's validators.
+        Bunit.Services.AddScoped(sp => Get<FluentValidation.IValidator<CustomMembershipUser>>());
         Bunit.Services.AddFallbackServiceProvider(scope.ServiceProvider);
         Bunit.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().NavigateTo(url);
     }

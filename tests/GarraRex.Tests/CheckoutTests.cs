@@ -81,6 +81,9 @@ public class CheckoutTests(ShopFactory shop)
         var recap = v.Bunit.Render<DevOrderRecapilutation<OrderModel>>(ps => ps.AddChildContent<GarraRex.Components.CustomTemplates.Order>());
 
         country.Find("#radio_CZ").Change(new ChangeEventArgs { Value = "cz" });
+        var unloaded = v.Bunit.Render<OrderCountry<OrderModel>>();
+        unloaded.Instance.Model = null;                                // an update arriving before its model is loaded
+        await unloaded.InvokeAsync(() => unloaded.Instance.HandleAsync(new Develope.Shop.EventBus.OrderUpdateEvent(null)));
         deliveries.WaitForElement(".delivery-2 input").Change(new ChangeEventArgs());
         deliveries.WaitForElement(".payment-4 input").Change(new ChangeEventArgs());
         personal.WaitForElement(".form-item-email input").Change("guest-o100@example.com");

@@ -97,6 +97,14 @@ public class MemberTests(ShopFactory shop)
 
         profile.FindAll(".tabs li")[1].Click();
         Assert.Equal("Krátká 2", profile.Find("#address-street").GetAttribute("value"));   // stored from the order
+        var queued = Seed.Queued(member.UUID).Count;
+        profile.Find("#address-street").Change("");
+        profile.Find(".save").Click();
+        Assert.Contains("Adresa je povinný údaj", profile.Find(".validation-errors").TextContent);
+        Assert.DoesNotContain("Změny byly v pořádku uloženy", profile.Markup);
+        Assert.Equal(queued, Seed.Queued(member.UUID).Count);
+
+        profile.Find("#address-street").Change("Krátká 2");
         profile.Find("#address-company").Change("Firma s.r.o.");
         profile.Find("#address-ic").Change("12345678");
         profile.Find(".save").Click();

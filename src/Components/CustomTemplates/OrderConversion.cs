@@ -37,13 +37,16 @@ namespace GarraRex.Components.CustomTemplates
 
         private string payUrl;        
 
+        private bool orderLookedUp;
+
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            // Renders only a not-found notice when no order matched the UUID, so no later step
-            // touches a null order.
+            // Renders only a not-found notice when no order matched the UUID, and nothing while
+            // the order is still being looked up, so no later step touches a null order.
             if (order == null)
             {
-                builder.AddMarkupContent(0, "<div>Objednávka nebyla nalezena.</div>");
+                if (orderLookedUp)
+                    builder.AddMarkupContent(0, "<div>Objednávka nebyla nalezena.</div>");
                 return;
             }
 
@@ -138,6 +141,7 @@ namespace GarraRex.Components.CustomTemplates
                 // loading after disposal would fail.
                 order = db.Set<Develope.Shop.Models.Order>().Include(it => it.Items).Where(it => it.UUID == OrderUUID).FirstOrDefault();
             }
+            orderLookedUp = true;
 
             // The payment step runs only after the order is loaded, because it needs
             // order.PaymentId and PaySystemCode.
