@@ -227,7 +227,9 @@ namespace GarraRex.Services
 
                                 // Every queued row of the group is removed, including the older
                                 // versions that were not exported. Only the newest row per
-                                // ParentUUID is written.
+                                // ParentUUID is written. Each type's rows are removed as soon as
+                                // its files are written, so a later type that throws does not
+                                // have them exported again.
                                 foreach (var itemToRemove in export)
                                     db.Remove(itemToRemove);
                                 db.SaveChanges();
@@ -277,9 +279,6 @@ namespace GarraRex.Services
                         }
 
                     }
-                    // Each type's rows are removed as soon as its files are written, so a later type
-                    // that throws does not have them exported again.
-                    db.SaveChanges();
                 }
             });
         }
