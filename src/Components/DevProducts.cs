@@ -163,10 +163,11 @@ namespace GarraRex.Components {
 
         protected override async Task OnAfterRenderAsync(bool firstRender) {            
                         
-            // Runs the lightbox script once per component instance, and only when products have no
-            // detail page. The flag is set before the await so a second render during the call
-            // does not start it again.
-            if(!lightboxInitialized && Config != null && !Config.HasDetail) {
+            // Runs the lightbox script once per component instance, and only where the list renders
+            // its lightbox script tag: products without a detail page, the lightbox option on, no
+            // admin. The flag is set before the await so a second render during the call does not
+            // start it again.
+            if(!lightboxInitialized && Config != null && !Config.HasDetail && Config.Lightbox && !isAdmin) {
                 lightboxInitialized = true;
                 await jsRuntime.InvokeAsync<string>("lightbox", $"[data-lightbox=\"{Config.UUID}\"]");
             }

@@ -37,6 +37,7 @@ public class MemberProfile : FrontComponentBase
     private List<Develope.Shop.Models.Order>? orders;
     private int selectedTab = 0;
     private bool userSaved;
+    private int userSaves;
 
     private Develope.Shop.Configs.ProductConfig productConfig;
 
@@ -622,6 +623,7 @@ public class MemberProfile : FrontComponentBase
             // The flag and the re-render come after a successful save. If SaveChanges throws, the
             // flag is never set and the export is skipped.
             userSaved = true;
+            var save = ++userSaves;
             StateHasChanged();
             // This runs off the render thread and is not awaited, so the click handler returns
             // right away.
@@ -629,13 +631,17 @@ public class MemberProfile : FrontComponentBase
                 // 5100 ms is just longer than the 5 s named in the hide-transition-5s class, so
                 // the fade finishes before the notice is removed.
                 await Task.Delay(5100);
-                if (userSaved)
+                // InvokeAsync is needed because this code runs on a pool thread. The flag and
+                // StateHasChanged belong to the renderer's context. Only the last save's timer
+                // hides the notice, so a second save shows it for the full time again.
+                await InvokeAsync(() =>
                 {
-                    userSaved = false;
-                    // InvokeAsync is needed because this code runs on a pool thread.
-                    // StateHasChanged must run on the renderer's context.
-                    await InvokeAsync(this.StateHasChanged);
-                }
+                    if (userSaved && save == userSaves)
+                    {
+                        userSaved = false;
+                        StateHasChanged();
+                    }
+                });
             });
 
             // The export runs after the database save, so it sends the address and user as they

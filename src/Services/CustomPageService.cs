@@ -29,7 +29,7 @@ namespace GarraRex.Services
         public override Dictionary<Site, string?> GetPageSitesUrls(Page page, Dictionary<string, object> routeValues, string RootSite = null, bool notNullOnly = true)
         {
             // Null URLs are requested (notNullOnly false) so all three language sites are present
-            // to be overwritten; the caller's notNullOnly is ignored.
+            // to be overwritten; the caller's notNullOnly filters the result at the end.
             var urls = base.GetPageSitesUrls(page, routeValues, RootSite, false);
 
             // If a site is missing, its Key is null and the indexer assignment below throws.
@@ -57,7 +57,7 @@ namespace GarraRex.Services
                 urls[enSiteUrl.Key] = GetPageUrl(new Page(enSiteUrl.Key, "clanky-blog").AsActual(), enSiteUrl.Key, routeValues);
             }
 
-            return urls;
+            return notNullOnly ? urls.Where(it => it.Value != null).ToDictionary(it => it.Key, it => it.Value) : urls;
         }
     }
 }

@@ -88,12 +88,12 @@ public class WatchDogService
 
             if (wd == null)
             {
-                wd = new WatchDog() { ModuleKey = moduleKey, ParentUUID = parentUUID, Repository = site.Repository ?? "base", Email = email, Url = url };
+                wd = new WatchDog() { ModuleKey = moduleKey, ParentUUID = parentUUID, Repository = site?.Repository ?? "base", Email = email, Url = url };
                 ctx.Save(wd);
                 // A server cookie can be set only before the response starts; afterwards it goes
                 // through JavaScript with a 60-day lifetime.
                 if (this.contextAccessor?.HttpContext?.Response is HttpResponse response && !response.HasStarted)
-                    this.contextAccessor?.HttpContext?.Response.Cookies.Append(getCookieKey(parentUUID, moduleKey), wd.UUID.ToLower());
+                    this.contextAccessor?.HttpContext?.Response.Cookies.Append(getCookieKey(parentUUID, moduleKey), wd.UUID.ToLower(), new CookieOptions() { Path = "/", MaxAge = TimeSpan.FromDays(60) });
                 else
                     await this.javascriptService.SetCookie(getCookieKey(parentUUID, moduleKey), wd.UUID.ToLower(), new CookieOptions()
                     {
