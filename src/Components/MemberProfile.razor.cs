@@ -636,7 +636,7 @@ public class MemberProfile : FrontComponentBase
                 // hides the notice, so a second save shows it for the full time again.
                 await InvokeAsync(() =>
                 {
-                    if (userSaved && save == userSaves)
+                    if (save == userSaves)
                     {
                         userSaved = false;
                         StateHasChanged();
