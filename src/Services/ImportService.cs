@@ -72,7 +72,7 @@ namespace GarraRex.Services
         /// <summary>
         /// Change codes 3 and 4 both mean removal; any other code is treated as insert or update.
         /// </summary>
-        private bool isDelete(int zmena) { return zmena == 3 || zmena == 4; }
+        private bool isDelete(int zmena) { return zmena == (int)ZmenaEnum.Delete || zmena == (int)ZmenaEnum.RemoveFromWeb; }
 
         /// <summary>
         /// Static so it survives between runs. It holds the message and stack trace of the last
@@ -218,9 +218,9 @@ namespace GarraRex.Services
             Skupiny importData;
 
             XmlSerializer serializer = new XmlSerializer(typeof(Skupiny));
-            using (FileStream fswud = File.OpenRead(filePath))
+            using (FileStream fileStream = File.OpenRead(filePath))
             {
-                importData = (Skupiny)serializer.Deserialize(fswud);
+                importData = (Skupiny)serializer.Deserialize(fileStream);
             }
             int imported = 0;
             using (RepositoryDbContext ctx = RepositoryDbContext.Create(repositoryName))
@@ -527,9 +527,9 @@ namespace GarraRex.Services
             Cenik_p importData;
 
             XmlSerializer serializer = new XmlSerializer(typeof(Cenik_p));
-            using (FileStream fswud = File.OpenRead(filePath))
+            using (FileStream fileStream = File.OpenRead(filePath))
             {
-                importData = (Cenik_p)serializer.Deserialize(fswud);
+                importData = (Cenik_p)serializer.Deserialize(fileStream);
             }
             int imported = 0;
             using (RepositoryDbContext ctx = RepositoryDbContext.Create(repositoryName))
@@ -637,14 +637,14 @@ namespace GarraRex.Services
                 ctx.Save(price);
             }
 
-            var actionPrice = prices.FirstOrDefault(it => it.Dealer == -2);
+            var actionPrice = prices.FirstOrDefault(it => it.Dealer == PriceList.DealerActionMo);
 
             // A promotion price exists until the end of its end date. An expired or missing end
             // date removes the stored row.
             if (item.Akce_m_do.HasValue && item.Akce_m_do.Value.AddDays(1) > DateTime.Now)
             {
                 if (actionPrice == null)
-                    actionPrice = new PriceList() { Repository = parentProduct.Repository, FolderName = parentProduct.FolderName + "~Prices", ProductUUID = parentProduct.UUID, VariantUUID = variantUUID, Dealer = -2 };
+                    actionPrice = new PriceList() { Repository = parentProduct.Repository, FolderName = parentProduct.FolderName + "~Prices", ProductUUID = parentProduct.UUID, VariantUUID = variantUUID, Dealer = PriceList.DealerActionMo };
                 actionPrice.ActionFrom = item.Akce_m_od.AsNullable;
                 actionPrice.ActionTo = item.Akce_m_do.AsNullable;
                 actionPrice.Price = item.Cena_bd_akce_m;
@@ -654,12 +654,12 @@ namespace GarraRex.Services
             else if (actionPrice != null)
                 ctx.DbContext.Remove(actionPrice);
 
-            actionPrice = prices.FirstOrDefault(it => it.Dealer == -1);
+            actionPrice = prices.FirstOrDefault(it => it.Dealer == PriceList.DealerActionVo);
 
             if (item.Akce_do.HasValue && item.Akce_do.Value.AddDays(1) > DateTime.Now)
             {
                 if (actionPrice == null)
-                    actionPrice = new PriceList() { Repository = parentProduct.Repository, FolderName = parentProduct.FolderName + "~Prices", ProductUUID = parentProduct.UUID, VariantUUID = variantUUID, Dealer = -1 };
+                    actionPrice = new PriceList() { Repository = parentProduct.Repository, FolderName = parentProduct.FolderName + "~Prices", ProductUUID = parentProduct.UUID, VariantUUID = variantUUID, Dealer = PriceList.DealerActionVo };
                 actionPrice.ActionFrom = item.Akce_od.AsNullable;
                 actionPrice.ActionTo = item.Akce_do.AsNullable;
                 actionPrice.ActionCode = item.Kod_akce_vo;
@@ -679,9 +679,9 @@ namespace GarraRex.Services
             Souvis importData;
 
             XmlSerializer serializer = new XmlSerializer(typeof(Souvis));
-            using (FileStream fswud = File.OpenRead(filePath))
+            using (FileStream fileStream = File.OpenRead(filePath))
             {
-                importData = (Souvis)serializer.Deserialize(fswud);
+                importData = (Souvis)serializer.Deserialize(fileStream);
             }
             int imported = 0;
             using (RepositoryDbContext ctx = RepositoryDbContext.Create(repositoryName))
@@ -704,21 +704,21 @@ namespace GarraRex.Services
 
                     // Related links are identified by the product pair. The row's title is taken
                     // only when the link is created.
-                    var tree = ctx.Set<RelatedProduct>().Where(it => it.ProductUUID == product.UUID && it.RelatedProductUUID == productR.UUID).FirstOrDefault();
-                    if (tree == null && !isDelete(item.Zmena))
+                    var link = ctx.Set<RelatedProduct>().Where(it => it.ProductUUID == product.UUID && it.RelatedProductUUID == productR.UUID).FirstOrDefault();
+                    if (link == null && !isDelete(item.Zmena))
                     {
-                        tree = new RelatedProduct { Repository = repositoryName, FolderName = "Products~katalog~RelatedProducts", ProductUUID = product.UUID, RelatedProductUUID = productR.UUID, Title = item.Nazev };
+                        link = new RelatedProduct { Repository = repositoryName, FolderName = "Products~katalog~RelatedProducts", ProductUUID = product.UUID, RelatedProductUUID = productR.UUID, Title = item.Nazev };
                     }
 
                     // A delete row removes only a link that exists.
                     if (isDelete(item.Zmena))
                     {
-                        if (tree != null)
-                            ctx.DbContext.Remove(tree);
+                        if (link != null)
+                            ctx.DbContext.Remove(link);
                     }
                     else
                     {
-                        ctx.Save(tree);
+                        ctx.Save(link);
                         imported++;
                     }
                 }
@@ -741,23 +741,23 @@ namespace GarraRex.Services
             Karty importData;
 
             XmlSerializer serializer = new XmlSerializer(typeof(Karty));
-            using (FileStream fswud = File.OpenRead(filePath))
+            using (FileStream fileStream = File.OpenRead(filePath))
             {
-                importData = (Karty)serializer.Deserialize(fswud);
+                importData = (Karty)serializer.Deserialize(fileStream);
             }
             // No explicit SaveChanges is called here, so persistence relies on ctx.Save.
             using (RepositoryDbContext ctx = RepositoryDbContext.Create(repositoryName))
             {
-                foreach (var products in importData.Karty_row.GroupBy(it => it.C_zbozi.Trim()))
+                foreach (var cards in importData.Karty_row.GroupBy(it => it.C_zbozi.Trim()))
                 {
-                    Product product = ctx.Set<Product>().Where(it => it.ImportId == products.Key).FirstOrDefault();
+                    Product product = ctx.Set<Product>().Where(it => it.ImportId == cards.Key).FirstOrDefault();
                     if (product == null)
                     {
-                        Warnings.AppendLine($"Není importován produkt s Id: {products.Key} pro nastavení množství");
+                        Warnings.AppendLine($"Není importován produkt s Id: {cards.Key} pro nastavení množství");
                         continue;
                     }
 
-                    product.Amount = products.Where(it => it.Zmena != 3 && it.Zmena != 4)
+                    product.Amount = cards.Where(it => it.Zmena != (int)ZmenaEnum.Delete && it.Zmena != (int)ZmenaEnum.RemoveFromWeb)
                         .Sum(it => (it.Sum_mnoz.AsNullable ?? 0) - (it.Sum_blok.AsNullable ?? 0));
 
                     ctx.Save(product);
@@ -774,22 +774,22 @@ namespace GarraRex.Services
             Karty_p importData;
 
             XmlSerializer serializer = new XmlSerializer(typeof(Karty_p));
-            using (FileStream fswud = File.OpenRead(filePath))
+            using (FileStream fileStream = File.OpenRead(filePath))
             {
-                importData = (Karty_p)serializer.Deserialize(fswud);
+                importData = (Karty_p)serializer.Deserialize(fileStream);
             }
             using (RepositoryDbContext ctx = RepositoryDbContext.Create(repositoryName))
             {
-                foreach (var products in importData.Karty_p_row.GroupBy(it => it.C_zbozi.Trim()))
+                foreach (var cards in importData.Karty_p_row.GroupBy(it => it.C_zbozi.Trim()))
                 {
-                    var variant = ctx.Set<ProductVariant>().Where(it => it.ImportId == products.Key).FirstOrDefault();
+                    var variant = ctx.Set<ProductVariant>().Where(it => it.ImportId == cards.Key).FirstOrDefault();
                     if (variant == null)
                     {
-                        Warnings.AppendLine($"Není importována varianta produktu s Id: {products.Key} pro nastavení množství.");
+                        Warnings.AppendLine($"Není importována varianta produktu s Id: {cards.Key} pro nastavení množství.");
                         continue;
                     }
 
-                    variant.Amount = products.Where(it => it.Zmena != 3 && it.Zmena != 4)
+                    variant.Amount = cards.Where(it => it.Zmena != (int)ZmenaEnum.Delete && it.Zmena != (int)ZmenaEnum.RemoveFromWeb)
                         .Sum(it => (it.Sum_mnoz.AsNullable ?? 0) - (it.Sum_blok.AsNullable ?? 0));
 
                     ctx.Save(variant);
@@ -805,9 +805,9 @@ namespace GarraRex.Services
             Techpar importData;
 
             XmlSerializer serializer = new XmlSerializer(typeof(Techpar));
-            using (FileStream fswud = File.OpenRead(filePath))
+            using (FileStream fileStream = File.OpenRead(filePath))
             {
-                importData = (Techpar)serializer.Deserialize(fswud);
+                importData = (Techpar)serializer.Deserialize(fileStream);
             }
             int imported = 0;
             using (RepositoryDbContext ctx = RepositoryDbContext.Create(repositoryName))
@@ -853,9 +853,9 @@ namespace GarraRex.Services
             Techlink importData;
 
             XmlSerializer serializer = new XmlSerializer(typeof(Techlink));
-            using (FileStream fswud = File.OpenRead(filePath))
+            using (FileStream fileStream = File.OpenRead(filePath))
             {
-                importData = (Techlink)serializer.Deserialize(fswud);
+                importData = (Techlink)serializer.Deserialize(fileStream);
             }
             int imported = 0;
             using (RepositoryDbContext ctx = RepositoryDbContext.Create(repositoryName))
@@ -922,14 +922,14 @@ namespace GarraRex.Services
         {
             Nakupci importData = importFile<Nakupci>(filePath);
 
-            var membersipService = Develope.Environment.GetService<MembershipService>();
+            var membershipService = Develope.Environment.GetService<MembershipService>();
             int imported = 0;
             int lowPassword = 0, emptyPassword = 0;
             using (RepositoryDbContext ctx = RepositoryDbContext.Create(repositoryName))
             {
                 foreach (var item in (importData.Nakupci_row.OrderBy(it => it.Poradi_xml)))
                 {
-                    CustomMembershipUser user = (CustomMembershipUser)(object)membersipService.GetUserByEmail(item.Email);
+                    CustomMembershipUser user = (CustomMembershipUser)membershipService.GetUserByEmail(item.Email);
                     if (user == null && !isDelete(item.Zmena))
                     {
                         user = new CustomMembershipUser
@@ -946,7 +946,7 @@ namespace GarraRex.Services
 
                         try
                         {
-                            user = (CustomMembershipUser)await membersipService.RegisterUser(user);
+                            user = (CustomMembershipUser)await membershipService.RegisterUser(user);
                             if (string.IsNullOrWhiteSpace(item.Heslo))
                                 emptyPassword++;
                             else
@@ -955,7 +955,7 @@ namespace GarraRex.Services
                                 {
                                     try
                                     {
-                                        await membersipService.SetPasswordAsync(user, item.Heslo);
+                                        await membershipService.SetPasswordAsync(user, item.Heslo);
                                     }
                                     catch
                                     {
@@ -966,7 +966,7 @@ namespace GarraRex.Services
                                         CustomPasswordValidator.DisablePasswordPolicy = true;
                                         try
                                         {
-                                            await membersipService.SetPasswordAsync(user, item.Heslo);
+                                            await membershipService.SetPasswordAsync(user, item.Heslo);
                                         }
                                         catch { throw; }
                                     }
@@ -1033,7 +1033,7 @@ namespace GarraRex.Services
                         address = new Address()
                         {
                             Repository = "base",
-                            FolderName = $"{((ContentBase)user).FolderName ?? "Membership~Users"}~Addresses",
+                            FolderName = $"{user.FolderName ?? "Membership~Users"}~Addresses",
                             ParentUUID = user.UUID
                         };
                         address.Company = firma.Firma;
@@ -1143,7 +1143,7 @@ namespace GarraRex.Services
 
             foreach (var order in importData.Hl_obj_row.OrderBy(it => it.Poradi_xml))
             {
-                if (order.Zmena == 2 && order.Stav < 4)
+                if (order.Zmena == (int)ZmenaEnum.Update && order.Stav < 4)
                 {
                     var orderStat = OrderService.OrderStates.GetValue(order.Stav, "");
 
@@ -1198,9 +1198,9 @@ namespace GarraRex.Services
         /// </summary>
         public void ImportSpecialPrices(string path)
         {
-            var tabInt = importFile<Ceny_f>(path);
+            var importData = importFile<Ceny_f>(path);
 
-            foreach (var o in tabInt.Ceny_f_row.OrderBy(it => it.Poradi_xml))
+            foreach (var o in importData.Ceny_f_row.OrderBy(it => it.Poradi_xml))
             {
                 using (var ctx = RepositoryDbContext.Create("base"))
                 {
