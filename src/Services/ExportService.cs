@@ -190,9 +190,9 @@ namespace GarraRex.Services
                     var groups = db.Set<ExportData>().ToList().GroupBy(it => new { type = (ExportType)it.Type });
                     // Types are handled independently, so one type waiting on its pending file
                     // does not block the others.
-                    foreach (var export in groups)
+                    foreach (var group in groups)
                     {
-                        var type = export.Key.type;
+                        var type = group.Key.type;
                         switch (type)
                         {
                             case ExportType.Order:
@@ -209,7 +209,7 @@ namespace GarraRex.Services
                                     obj.Hl_obj_row = new List<Hl_obj_row>();
                                     // Several queued versions can share one order UUID. Only the
                                     // newest by UtcCreationDate is used.
-                                    foreach (var groupByorders in export.GroupBy(it => it.ParentUUID))
+                                    foreach (var groupByorders in group.GroupBy(it => it.ParentUUID))
                                     {
                                         var newestOrder = groupByorders.OrderByDescending(it => it.UtcCreationDate).First();
                                         obj.Hl_obj_row.Add(deserialize<OrderExport>(newestOrder.Data).Hl_Obj_Row);
@@ -218,7 +218,7 @@ namespace GarraRex.Services
                                 export<Rad_obj>("rad_obj", (rows) =>
                                 {
                                     rows.Rad_obj_row = new List<Rad_obj_row>();
-                                    foreach (var groupByorders in export.GroupBy(it => it.ParentUUID))
+                                    foreach (var groupByorders in group.GroupBy(it => it.ParentUUID))
                                     {
                                         var newestOrder = groupByorders.OrderByDescending(it => it.UtcCreationDate).First();
                                         rows.Rad_obj_row.AddRange(deserialize<OrderExport>(newestOrder.Data).Rad_obj_row);
@@ -230,7 +230,7 @@ namespace GarraRex.Services
                                 // ParentUUID is written. Each type's rows are removed as soon as
                                 // its files are written, so a later type that throws does not
                                 // have them exported again.
-                                foreach (var itemToRemove in export)
+                                foreach (var itemToRemove in group)
                                     db.Remove(itemToRemove);
                                 db.SaveChanges();
 
@@ -244,14 +244,14 @@ namespace GarraRex.Services
                                 export<Platby>("platby", (obj) =>
                                 {
                                     obj.Platby_row = new List<Platby_row>();
-                                    foreach (var groupByorders in export.GroupBy(it => it.ParentUUID))
+                                    foreach (var groupByorders in group.GroupBy(it => it.ParentUUID))
                                     {
                                         var newestOrder = groupByorders.OrderByDescending(it => it.UtcCreationDate).First();
                                         obj.Platby_row.Add(deserialize<Platby_row>(newestOrder.Data));
                                     }
                                 });
 
-                                foreach (var itemToRemove in export)
+                                foreach (var itemToRemove in group)
                                     db.Remove(itemToRemove);
                                 db.SaveChanges();
                                 break;
@@ -264,14 +264,14 @@ namespace GarraRex.Services
                                 export<Adresar>("adresar", (obj) =>
                                 {
                                     obj.Adresar_row = new List<Adresar_row>();
-                                    foreach (var groupByorders in export.GroupBy(it => it.ParentUUID))
+                                    foreach (var groupByorders in group.GroupBy(it => it.ParentUUID))
                                     {
                                         var newestOrder = groupByorders.OrderByDescending(it => it.UtcCreationDate).First();
                                         obj.Adresar_row.Add(deserialize<Adresar_row>(newestOrder.Data));
                                     }
                                 });
 
-                                foreach (var itemToRemove in export)
+                                foreach (var itemToRemove in group)
                                     db.Remove(itemToRemove);
                                 db.SaveChanges();
 

@@ -50,9 +50,9 @@ public abstract class ImportExportBase
         }
     }
 
-    protected Task processFiles(string path, string filePrefix, Action<string> value) => processFilesAsync(path, filePrefix, v => { value(v); return Task.CompletedTask; });
+    protected Task processFiles(string path, string filePrefix, Action<string> processFile) => processFilesAsync(path, filePrefix, filePath => { processFile(filePath); return Task.CompletedTask; });
 
-    protected async Task processFilesAsync(string path, string filePrefix, Func<string, Task> value)
+    protected async Task processFilesAsync(string path, string filePrefix, Func<string, Task> processFile)
     {
         DirectoryInfo d = new DirectoryInfo(path);
         Regex regex = new Regex($"{filePrefix}_\\d+_\\d+\\.xml");
@@ -67,7 +67,7 @@ public abstract class ImportExportBase
         {
             Warnings.AppendLine($"INFO: Processing file {file.Name} ...");
             Warnings.AppendLine("------------------------------------------");
-            await value?.Invoke(file.FullName);
+            await processFile?.Invoke(file.FullName);
             Warnings.AppendLine("Done.");
             var newFile = new FileInfo(Path.Combine(bakDir.FullName, file.Name));
             var idx = 0;
@@ -90,10 +90,10 @@ public abstract class ImportExportBase
             // The leading slash makes "a.jpg" match ".../a.jpg" but not ".../xa.jpg"; both sides
             // are lowercased, so the match ignores case.
             var imgEnding = ("/" + imgSource).ToLower();
-            var i = ctx.Set<GalleryImage>().Where(it => it.ParentUUID == product.UUID && it.Image.ToLower().EndsWith(imgEnding)).FirstOrDefault();
-            if (i == null)
+            var galleryImage = ctx.Set<GalleryImage>().Where(it => it.ParentUUID == product.UUID && it.Image.ToLower().EndsWith(imgEnding)).FirstOrDefault();
+            if (galleryImage == null)
             {
-                i = new GalleryImage
+                galleryImage = new GalleryImage
                 {
                     ParentUUID = product.UUID,
                     FolderName = "Products~katalog~Gallery",
@@ -102,9 +102,9 @@ public abstract class ImportExportBase
                 };
                 // ImportImage gives the URL even when the file is in neither the shop nor abf3; such
                 // an image is not saved, so a later run imports it once the file is there.
-                if (!string.IsNullOrWhiteSpace(i.Image) && File.Exists(Develope.Environment.Current.MapVirtualPath(i.Image)))
+                if (!string.IsNullOrWhiteSpace(galleryImage.Image) && File.Exists(Develope.Environment.Current.MapVirtualPath(galleryImage.Image)))
                 {
-                    ctx.Save(i);
+                    ctx.Save(galleryImage);
                 }
             }
         }
@@ -123,23 +123,23 @@ public abstract class ImportExportBase
         // Blank names return null without creating any folder.
         if (string.IsNullOrWhiteSpace(imgName)) return null;
         var url = $"{rootDir}/{subdir}/{imgName}";
-        var files = new FileInfo(Develope.Environment.Current.MapVirtualPath(url));
-        if (!files.Directory.Exists)
+        var targetFile = new FileInfo(Develope.Environment.Current.MapVirtualPath(url));
+        if (!targetFile.Directory.Exists)
         {
-            files.Directory.Create();
+            targetFile.Directory.Create();
         }
         // An existing target is never overwritten; the source is taken from the first of foto, pdf
         // or soubory that has it and is moved, so it is gone from the abf folder afterwards. The
         // remoteDirs argument is not used here.
-        if (!files.Exists)
+        if (!targetFile.Exists)
         {
             var di = new DirectoryInfo(abfPath);
             foreach (var dir in "foto|pdf|soubory".Split('|'))
             {
-                var olfFile = new FileInfo(Path.Combine(di.FullName, dir, imgName));
-                if (olfFile.Exists)
+                var sourceFile = new FileInfo(Path.Combine(di.FullName, dir, imgName));
+                if (sourceFile.Exists)
                 {
-                    File.Move(olfFile.FullName, files.FullName);
+                    File.Move(sourceFile.FullName, targetFile.FullName);
                     break;
                 }
             }

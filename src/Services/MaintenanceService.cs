@@ -41,20 +41,20 @@ namespace GarraRex.Services
 				.Select(it => it.Trim('\'').Trim())
 				.Where(it => !string.IsNullOrWhiteSpace(it))
 				.ToList();
-			foreach (var path2 in paths)
+			foreach (var imagePath in paths)
 			{
-				var source = new FileInfo(Path.Combine(path, "old", path2));
+				var source = new FileInfo(Path.Combine(path, "old", imagePath));
 				if (!source.Exists)
 				{
 					log.AppendLine($"Soubor '{source.FullName}' neexistuje.");
 					continue;
 				}
-				var dest = new FileInfo(Path.Combine(path, "foto", path2));
+				var dest = new FileInfo(Path.Combine(path, "foto", imagePath));
 				if (!dest.Exists)
 				{
 					// Copying happens only when no product, variant, tree or gallery image refers
 					// to the file, unless ignoreContents skips that lookup.
-					if (ignoreContents || !GetContentsWithImage(path2).Any())
+					if (ignoreContents || !GetContentsWithImage(imagePath).Any())
 						source.CopyTo(dest.FullName);
 					else
 						continue;
