@@ -68,7 +68,7 @@ namespace GarraRex.Components
                     __builder2.AddAttribute(19, "id", "radio_CZ");
                     __builder2.AddAttribute(20, "value", "cz");
                     __builder2.AddAttribute(21, "name", "country-type");
-                    __builder2.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(22, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this, (e) => this.ki(e)));
+                    __builder2.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(22, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this, (e) => this.onCzechSelected(e)));
                     // Checked state follows the model, not the browser, so after a re-render the
                     // radio matches LocationType.
                     __builder2.AddAttribute(23, "checked", m.LocationType == DeliveryLocationType.Czech);
@@ -87,7 +87,7 @@ namespace GarraRex.Components
                     __builder2.AddAttribute(33, "id", "radio_nonEU");
                     __builder2.AddAttribute(34, "value", "noneu");
                     __builder2.AddAttribute(35, "name", "country-type");
-                    __builder2.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(36, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this, (e) => this.kj(e)));
+                    __builder2.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(36, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this, (e) => this.onOutsideEUSelected(e)));
                     __builder2.AddAttribute(37, "checked", m.LocationType == DeliveryLocationType.OutsideEU);
                     __builder2.CloseElement();
                     __builder2.AddMarkupContent(38, "\r\n                      ");
@@ -104,7 +104,7 @@ namespace GarraRex.Components
                     __builder2.AddAttribute(47, "id", "radio_EU");
                     __builder2.AddAttribute(48, "value", "eu");
                     __builder2.AddAttribute(49, "name", "country-type");
-                    __builder2.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(50, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this, (e) => this.kk(e)));
+                    __builder2.AddAttribute<Microsoft.AspNetCore.Components.ChangeEventArgs>(50, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this, (e) => this.onEUSelected(e)));
                     __builder2.AddAttribute(51, "checked", m.LocationType == DeliveryLocationType.EU);
                     __builder2.CloseElement();
                     __builder2.AddMarkupContent(52, "\r\n                      ");
@@ -114,10 +114,10 @@ namespace GarraRex.Components
                     __builder2.CloseElement();
                     __builder2.CloseElement();
                     __builder2.CloseElement();
-                    var b = m.LocationType;
+                    var locationType = m.LocationType;
                     // The country list is shown only for the EU and outside-EU choices; the home
                     // country needs no pick.
-                    if (b == DeliveryLocationType.EU || b == DeliveryLocationType.OutsideEU)
+                    if (locationType == DeliveryLocationType.EU || locationType == DeliveryLocationType.OutsideEU)
                     {
                         __builder2.OpenComponent<InputSelect<string>>(56);
                         __builder2.AddAttribute(57, "class", "form-control valid select-state");
@@ -157,19 +157,19 @@ namespace GarraRex.Components
             __builder.CloseElement();
         }
         /// <summary>
-        /// ki, kj and kk are the change handlers for the home, outside-EU and EU radios; the event
+        /// The change handlers for the home, outside-EU and EU radios; the event
         /// data is not used.
         /// </summary>
-        private async Task ki(ChangeEventArgs e)
+        private async Task onCzechSelected(ChangeEventArgs e)
         {
             await setLocationType(DeliveryLocationType.Czech);
         }
-        private async Task kj(ChangeEventArgs e)
+        private async Task onOutsideEUSelected(ChangeEventArgs e)
         {
             await setLocationType(DeliveryLocationType.OutsideEU);
 
         }
-        private async Task kk(ChangeEventArgs e)
+        private async Task onEUSelected(ChangeEventArgs e)
         {
             await setLocationType(DeliveryLocationType.EU);
         }
@@ -218,10 +218,10 @@ namespace GarraRex.Components
             await InvokeAsync(StateHasChanged);
         }
         /// <summary>
-        /// staeChanged re-renders only when the caller asks; changeDelivery re-renders itself
+        /// stateChanged re-renders only when the caller asks; changeDelivery re-renders itself
         /// afterwards, so it leaves this false.
         /// </summary>
-        private async Task redirectDelivery(bool staeChanged = false)
+        private async Task redirectDelivery(bool stateChanged = false)
         {
             CustomOrderModel m = (CustomOrderModel)(object)Model;
             string host = null;
@@ -260,7 +260,7 @@ namespace GarraRex.Components
             this.navigationManager.NavigateTo(host, true);
             }
 
-            if (staeChanged)
+            if (stateChanged)
             {
                 await InvokeAsync(StateHasChanged);
             }

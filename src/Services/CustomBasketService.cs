@@ -87,8 +87,7 @@ namespace GarraRex.Services
                 return getPrice((decimal)item.SpecialItemPrice, withVat, item.VatRate);
 
             // The casts assume the product and variant are this project's content types.
-            var res = productService.GetPrice((GarraRex.Models.Contents.Product)item.Product, (GarraRex.Models.Contents.ProductVariant?)item.ProductVariant, item.Basket.Currency.Currency, withVat);
-            return res;
+            return productService.GetPrice((GarraRex.Models.Contents.Product)item.Product, (GarraRex.Models.Contents.ProductVariant?)item.ProductVariant, item.Basket.Currency.Currency, withVat);
         }   
     }
 }

@@ -23,13 +23,13 @@ namespace GarraRex.Services
 		public OrderDeliveryService(Develope.Shop.Services.OrderService _orderService)
 			: base(_orderService)
 		{
-			this.orderService = (OrderService)(object)_orderService;
+			this.orderService = (OrderService)_orderService;
 		}
 
 		[Obsolete("Use CountryService")]
 		public Dictionary<string, string> GetDeliveryCountries(string siteName = "base")
 		{
-			return ((OrderConfig)(object)orderService.GetConfig(siteName, DefaultModuleKey)).Countries.ToDictionary(it => it.CountryCode, it => siteName switch
+			return ((OrderConfig)orderService.GetConfig(siteName, DefaultModuleKey)).Countries.ToDictionary(it => it.CountryCode, it => siteName switch
 			{
 				"base~en" => it.CountryNameEn.IsNullOrEmpty(it.CountryName),
 				"base~de" => it.CountryNameDe.IsNullOrEmpty(it.CountryName),
@@ -43,9 +43,9 @@ namespace GarraRex.Services
 
 		protected override IEnumerable<OrderDelivery> filterDeliveries<TModel>(TModel model)
 		{
-			var modelx = (CustomOrderModel)(object)model!;
+			var customModel = (CustomOrderModel)(object)model!;
 			// A missing destination defaults to the Czech code.
-			modelx.DeliveryLocation ??= CountryCodeCZ;
+			customModel.DeliveryLocation ??= CountryCodeCZ;
 			// Deliveries are cloned so price and payment changes do not alter the shared base
 			// entries.
 			var deliveries = base.filterDeliveries(model).Select(it => it.Clone()).AsEnumerable().ToList();
@@ -58,30 +58,30 @@ namespace GarraRex.Services
 			var weight = model.BasketModel.Basket.Items.Sum(it => it.Count * it.Product.CastTo<Product>().Weight.GetValueOrDefault());
 			// The PPL entry is fetched before any filtering and repriced in place, so it must be
 			// present in the base list or First throws.
-			var dpd = deliveries.First(it => it.Id == (int)Deliveries.PPL);
+			var ppl = deliveries.First(it => it.Id == (int)Deliveries.PPL);
 
-			if (modelx.LocationType != DeliveryLocationType.Czech)
+			if (customModel.LocationType != DeliveryLocationType.Czech)
 			{
 				deliveries = deliveries.Where(it => it.Id != (int)Deliveries.Ceska_posta && it.Id != (int)Deliveries.Ceska_posta_nadrozmer &&
 													 it.Id != (int)Deliveries.Ceska_posta_na_postu && it.Id != (int)Deliveries.Ceska_posta_na_postu_nadrozmer).ToList();
-				if (modelx.LocationType == DeliveryLocationType.EU)
+				if (customModel.LocationType == DeliveryLocationType.EU)
 				{
 					deliveries = deliveries.Where(it => it.Id == (int)Deliveries.PPL).ToList();
 					// Cash on delivery is removed for EU parcels; this relies on PPL being the
 					// only delivery left.
 					deliveries.First().Payments = deliveries.First().Payments!.Where(it => it.PaymentId != (int)Payments.Dobirkou).ToList();
 					if (weight <= 2)
-						dpd.Price = 322.0M;
+						ppl.Price = 322.0M;
 					else if (weight <= 5)
-						dpd.Price = 345.0M;
+						ppl.Price = 345.0M;
 					else if (weight <= 10)
-						dpd.Price = 414.0M;
+						ppl.Price = 414.0M;
 					else if (weight <= 20)
-						dpd.Price = 460.0M;
+						ppl.Price = 460.0M;
 					else if (weight <= 31.5M)
-						dpd.Price = 506.0M;
+						ppl.Price = 506.0M;
 					else
-						dpd.Price = Math.Ceiling(weight / 31.5M) * 506.0M;
+						ppl.Price = Math.Ceiling(weight / 31.5M) * 506.0M;
 
 				}
 				else
@@ -107,28 +107,28 @@ namespace GarraRex.Services
 				}
 				if (weight <= 10)
 				{
-					dpd.Price = 99;
+					ppl.Price = 99;
 				}
 				else if (weight <= 20)
 				{
-					dpd.Price = 120;
+					ppl.Price = 120;
 				}
 				else if (weight <= 31.5M)
 				{
-					dpd.Price = 150;
+					ppl.Price = 150;
 				}
 				else
 				{
 					// Same per-unit rule as abroad, e.g. 40 gives 2 × 150 = 300.
-					dpd.Price = Math.Ceiling(weight / 31.5M) * 150;
+					ppl.Price = Math.Ceiling(weight / 31.5M) * 150;
 				}
-				foreach (var klick in deliveries.Where(it => it.Id == (int)Deliveries.Ceska_posta || it.Id == (int)Deliveries.Ceska_posta_na_postu))
+				foreach (var postDelivery in deliveries.Where(it => it.Id == (int)Deliveries.Ceska_posta || it.Id == (int)Deliveries.Ceska_posta_na_postu))
 				{
 					// Postage becomes free only when the basket price with VAT is strictly above
 					// the limit.
-					if (klick.ZeroPriceLimit < model.BasketModel.Basket.PriceWithVat)
+					if (postDelivery.ZeroPriceLimit < model.BasketModel.Basket.PriceWithVat)
 					{
-						klick.Price = 0.0M;
+						postDelivery.Price = 0.0M;
 					}
 				}
 			}
@@ -151,17 +151,15 @@ namespace GarraRex.Services
 			if (paymentId == null)
 				return "";
 
-			var delivery = GetPayment(paymentId.Value, siteName, DefaultModuleKey);
-			return delivery.Title ?? "";
+			var payment = GetPayment(paymentId.Value, siteName, DefaultModuleKey);
+			return payment.Title ?? "";
 		}
 
 		public string GetExportItemCode(int deliveryId, int paymentId)
 		{
 			// Each valid delivery and payment pair maps to a fixed export code; cash with a postal
 			// or PPL delivery and any unlisted id throw.
-			var deli = (Deliveries)deliveryId;
-
-			switch (deli)
+			switch ((Deliveries)deliveryId)
 			{
 				case Deliveries.Osobni_odber:
 					return "700000000001";

@@ -85,7 +85,7 @@ namespace GarraRex.Services
             if (config.Countries == null)
             {
                 config.Countries = new List<GarraRex.Models.OrderCountry>() {new GarraRex.Models.OrderCountry() {CountryCode = "CZ", CountryName = "Česká republika", CountryNameEn = "Czechia", CountryNameDe = "Tschechien",
-            Deliveries = new List<OrderDelivery>() {new OrderDelivery() { Id = 1, Price = 0, Allowed = true } } } };
+            Deliveries = new List<OrderDelivery>() {new OrderDelivery() { Id = (int)Deliveries.Osobni_odber, Price = 0, Allowed = true } } } };
                 config.Save();
             }
             return config;

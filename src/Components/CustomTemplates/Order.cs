@@ -687,9 +687,8 @@ namespace GarraRex.Components.CustomTemplates
                                 }
 
                                 __builder3.OpenElement(239, "a");
-                                // The back link is built for the request's site. The cast assumes
-                                // GetSite returns a Develope.Sites.Site.
-                                __builder3.AddAttribute(240, "href", frontHtmlService.PageUrl("katalog/kosik", (Develope.Sites.Site)component.RequestInfo.GetSite()));
+                                // The back link is built for the request's site.
+                                __builder3.AddAttribute(240, "href", frontHtmlService.PageUrl("katalog/kosik", component.RequestInfo.GetSite()));
                                 __builder3.AddAttribute(241, "class", "btn btn-back");
                                 __builder3.AddContent(242, component.RawLabelString("Zpět do košíku"));
                                 __builder3.CloseElement();

@@ -85,7 +85,7 @@ namespace GarraRex.Components.CustomTemplates
                     // The {url} placeholder is filled from FormatingParameters by the anonymous
                     // object's property name, so the name url must match.
                     builder.AddAttribute(19, "Value", "Probíhá přesměrování na platební bránu. Vyčkejte, případně klikněte <a href='{url}'>zde.</a>");
-                    builder.AddAttribute(20, "FormatingParameters", (object)new { url = payUrl });
+                    builder.AddAttribute(20, "FormatingParameters", new { url = payUrl });
                     builder.CloseComponent();
                 }
 
@@ -95,7 +95,7 @@ namespace GarraRex.Components.CustomTemplates
                     builder.AddAttribute(22, "Name", "PaymentError");
                     builder.AddAttribute(23, "Category", "front");
                     builder.AddAttribute(24, "Value", "Došlo k chybě platební brány: '{msg}'");
-                    builder.AddAttribute(25, "FormatingParameters", (object)new { msg = payError });
+                    builder.AddAttribute(25, "FormatingParameters", new { msg = payError });
                     builder.CloseComponent();
                     builder.AddMarkupContent(26, "\r\n                ");
 
