@@ -42,7 +42,7 @@ namespace GarraRex.Components
                 __builder2.AddAttribute(2, "class", "top-kosik");
                 // The whole header box navigates to the basket page through an inline script
                 // handler, so the inner order link only needs a no-op href.
-                __builder2.AddAttribute(3, "onclick", "location.href='" + ((MarkupString)frontHtmlService.PageUrl("katalog/kosik", site)).ToString() + "';");
+                __builder2.AddAttribute(3, "onclick", "location.href='" + frontHtmlService.PageUrl("katalog/kosik", site) + "';");
 
                 __builder2.OpenElement(4, "div");
                 __builder2.AddAttribute(5, "class", "top-kosik-left");

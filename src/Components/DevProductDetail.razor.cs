@@ -67,7 +67,7 @@ namespace GarraRex.Components
                 // Current of null and fall back to their empty cases.
                 Model = new ProductModel()
                 {
-                    Current = (Product)product,
+                    Current = product,
                     IsDetail = true
                 };
 
@@ -107,7 +107,7 @@ namespace GarraRex.Components
         #region VARIANTS
         protected async Task selectVariant(ProductVariant _variant)
         {
-            variant = (ProductVariant)_variant;
+            variant = _variant;
             // The new variant may render a different image, so the lightbox is bound again after
             // the next render.
             lightboxInitialized = false;
@@ -556,13 +556,13 @@ namespace GarraRex.Components
                             // Makes the whole tile clickable. The anchor below gives the same URL
                             // for normal link navigation.
                             builder.AddAttribute(156, "onclick", @"javascript:location.href='" + Config.GetUrl(rp.Related, site) + "'");
-                            builder.AddContent(157, Image((Product)rp.Related));
+                            builder.AddContent(157, Image(rp.Related));
                             builder.AddMarkupContent(158, @"
                                         ");
                             builder.OpenElement(159, "a");
                             builder.AddAttribute(160, "href", Config.GetUrl(rp.Related, site));
                             builder.AddAttribute(161, "class", "related-name");
-                            builder.AddContent(162, TranslationHelper.GetTranslated((Product)rp.Related, (it) => it.Title, site.Language));
+                            builder.AddContent(162, TranslationHelper.GetTranslated(rp.Related, (it) => it.Title, site.Language));
                             builder.CloseElement();
                             builder.AddMarkupContent(163, @"
                                         ");

@@ -237,9 +237,7 @@ namespace GarraRex.Components {
 				__builder.CloseElement();
                 }
             
-                var i = -1;
                 foreach (var obj in model.Items) {
-                    i++;
                 
 				__builder.AddContent(29, itemRenderer(obj));
                 }
@@ -270,7 +268,7 @@ namespace GarraRex.Components {
             var imageExists = imageService.ImageExist(obj.Image);
             return __builder2 => {
 				__builder2.OpenElement(32, "div");
-				__builder2.AddAttribute(33, "class", GetItemClass(obj, -1, "product-").ToString() + " edit-hover " + (imageExists ? "" : "image-empty"));
+				__builder2.AddAttribute(33, "class", GetItemClass(obj, -1, "product-") + " edit-hover " + (imageExists ? "" : "image-empty"));
 				// Keying by UUID lets the renderer keep each item's element when the sort order
 				// changes.
 				__builder2.SetKey(obj.UUID);
@@ -312,7 +310,7 @@ namespace GarraRex.Components {
 				__builder2.OpenElement(51, "div");
 				__builder2.AddAttribute(52, "class", "variant-colours");
                  foreach(var vgroup in v.GroupBy(it => it.Colour)) {
-                    var title2 = vgroup.First().GetTranslated(it => it.Title, site?.Language);
+                    var variantTitle = vgroup.First().GetTranslated(it => it.Title, site?.Language);
 
 				__builder2.OpenElement(53, "a");
 				// The fragment is the first variant's UUID, which is meant to let the detail page
@@ -320,7 +318,7 @@ namespace GarraRex.Components {
 				__builder2.AddAttribute(54, "href", GetDetailUrl(obj) + "#" + vgroup.First().UUID);
 				__builder2.AddAttribute(55, "class", "variant-colour");
 				__builder2.AddAttribute(56, "style", "background-color: " + vgroup.Key);
-				__builder2.AddAttribute(57, "title", title2);
+				__builder2.AddAttribute(57, "title", variantTitle);
 				__builder2.CloseElement();
                  }
 

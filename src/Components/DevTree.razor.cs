@@ -23,7 +23,7 @@ namespace GarraRex.Components
             // Only non-base sites load translations, so the base site avoids the join; code
             // reading Translations on the base site sees them unloaded.
             if (this.site.Name != "base")
-                source = source.Include(it => (it as Models.Contents.Tree).Translations);
+                source = source.Include(it => it.Translations);
 
             // The incoming dbset is ignored; the query always starts from the derived Tree set and
             // is exposed under the base Tree type.

@@ -50,7 +50,7 @@ namespace GarraRex.Components
             __builder2.OpenElement(3, "div");
             // The item class is built from the banner and its index with the "banner-" prefix;
             // edit-hover goes with the edit menu added below.
-            __builder2.AddAttribute(4, "class", "fx " + GetItemClass(obj, index, "banner-").ToString() + " edit-hover");
+            __builder2.AddAttribute(4, "class", "fx " + GetItemClass(obj, index, "banner-") + " edit-hover");
             // Keying by UUID lets Blazor keep each banner's element when the list is reordered or
             // reloaded rather than matching by position.
             __builder2.SetKey(obj.UUID);

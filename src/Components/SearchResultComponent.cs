@@ -88,7 +88,7 @@ namespace GarraRex.Components
             var index = pageIndex ?? rawUrl.GetParam<int>(Config.PageParamName ?? "page", 0);
             // Results come from the language-specific catalog index instead of the database query,
             // so the filter arguments are ignored.
-            return Task.FromResult((PagedList<Product>)searchService.Search<Product>(SearchTerm, $"katalog_{site.Language}", index));
+            return Task.FromResult(searchService.Search<Product>(SearchTerm, $"katalog_{site.Language}", index));
         }
     }
 }

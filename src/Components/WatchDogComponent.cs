@@ -67,8 +67,7 @@ public class WatchDogComponent : FrontComponentBase
 		// A null or empty ParentUUID skips the lookup, so watchDog stays null.
 		if (!String.IsNullOrEmpty(ParentUUID))
 		{
-			var w = await watchDogService.GetFromCookies(ParentUUID, site?.FullName, ModuleKey);
-			this.watchDog = w;
+			this.watchDog = await watchDogService.GetFromCookies(ParentUUID, site?.FullName, ModuleKey);
 		}
 	}
 
@@ -84,8 +83,7 @@ public class WatchDogComponent : FrontComponentBase
 					// Create is never called.
 					if (!Develope.Web.Models.EmailValidation.ValidateEmail(val ?? "")) throw new Exception("Zadaný e-mail není platný");
 
-					var w = await watchDogService.Create(ParentUUID, val, frontRequestInfoService.GetRawUrl(), site?.FullName, ModuleKey);
-					this.watchDog = w;
+					this.watchDog = await watchDogService.Create(ParentUUID, val, frontRequestInfoService.GetRawUrl(), site?.FullName, ModuleKey);
 
 
 					await modalService.ShowMessageAsync(Develope.Web.MessageLevel.Success, "Hlídací pes byl nastaven.", null, false, 10000);

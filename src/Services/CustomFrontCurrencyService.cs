@@ -34,8 +34,7 @@ namespace GarraRex.Services
         {
             // Only the "base" site (any letter case) uses the default currency; every other site
             // is priced in euros. A null site name throws.
-            var res = siteName.ToLower() == "base" ? DefaultCurrency : EURCurrency;
-            return Task.FromResult(res);
+            return Task.FromResult(siteName.ToLower() == "base" ? DefaultCurrency : EURCurrency);
         }
     }
 }

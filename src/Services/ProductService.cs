@@ -174,19 +174,19 @@ namespace GarraRex.Services;
                     PriceList? prices = GetPrice(product, variant, user!.Dealer);
                     // The dealer price is used only when both the net and gross values are set;
                     // otherwise the catalogue price applies.
-                    if (prices != null && prices.PriceWithVat.HasValue && prices != null && prices.Price.HasValue)
+                    if (prices != null && prices.PriceWithVat.HasValue && prices.Price.HasValue)
                         return !withVat ? prices.Price.Value : prices.PriceWithVat.Value;
                 }
                 else
                 {
-                    PriceList? action = GetPrice(product, variant, -2);
+                    PriceList? action = GetPrice(product, variant, PriceList.DealerActionMo);
                     if (action != null)
                         if (action.ActionFrom.HasValue == true && action.ActionTo.HasValue == true)
                         {
-                            var o = DateTime.Now;
+                            var now = DateTime.Now;
                             // The end date counts as a whole day, e.g. ActionTo at midnight on the
                             // 10th still applies until midnight on the 11th.
-                            if (action.ActionFrom.Value <= o && action.ActionTo.Value.AddDays(1) >= o)
+                            if (action.ActionFrom.Value <= now && action.ActionTo.Value.AddDays(1) >= now)
                                 return !withVat ? action.Price!.Value : action.PriceWithVat!.Value;
                         }
                 }
@@ -275,7 +275,7 @@ namespace GarraRex.Services;
 
                 return new Develope.Shop.Configs.ProductConfig() {SiteName = siteName, ModuleKey = "katalog"}
                             .AsActual()
-                            .GetUrl(product as Develope.Shop.Models.Product, site);
+                            .GetUrl(product, site);
             }
         }
 
