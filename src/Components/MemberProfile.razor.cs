@@ -69,7 +69,7 @@ public class MemberProfile : FrontComponentBase
             __builder.AddMarkupContent(2, "\r\n        ");
             __builder.AddContent(3, Label("profile-no-logged", "Pro zobrazení profilu musíte být přihlášeni", "front"));
             __builder.AddMarkupContent(4, "\r\n        ");
-            __builder.AddContent(5, LabelWithLink(frontHtmlService.PageUrl("prihlaseni", site, (object)null), "login", "login", "přihlásit", "front"));
+            __builder.AddContent(5, LabelWithLink(frontHtmlService.PageUrl("prihlaseni", site, null), "login", "login", "přihlásit", "front"));
             __builder.CloseElement();
         }
         else
@@ -109,7 +109,7 @@ public class MemberProfile : FrontComponentBase
                     List<global::Develope.Shop.Models.Order> orders = this.orders;
                     // A null list (no user, or not loaded yet) and an empty list both fall through
                     // to the "no orders" message.
-                    if ((orders == null) ? false : Enumerable.Any<global::Develope.Shop.Models.Order>(orders))
+                    if (orders != null && orders.Any())
                     {
                         __builder.OpenElement(66, "div");
                         __builder.AddAttribute(67, "class", "seznam-head");
@@ -486,23 +486,23 @@ public class MemberProfile : FrontComponentBase
                         // These expressions reach through m.Address. OnInitializedAsync creates an
                         // Address when the user has none, so the expressions never hit a null
                         // Address.
-                        __builder2.AddContent(33, RenderField((global::System.Linq.Expressions.Expression<global::System.Func<global::GarraRex.Models.Contents.CustomMembershipUser, object>>)(m => m.Address.Name), "Jméno:", "name", "address-"));
+                        __builder2.AddContent(33, RenderField(m => m.Address.Name, "Jméno:", "name", "address-"));
                         __builder2.AddMarkupContent(34, "\r\n                        ");
-                        __builder2.AddContent(35, RenderField((global::System.Linq.Expressions.Expression<global::System.Func<global::GarraRex.Models.Contents.CustomMembershipUser, object>>)(m => m.Address.Surname), "Příjmení:", "surname", "address-"));
+                        __builder2.AddContent(35, RenderField(m => m.Address.Surname, "Příjmení:", "surname", "address-"));
                         __builder2.AddMarkupContent(36, "\r\n                        ");
-                        __builder2.AddContent(37, RenderField((global::System.Linq.Expressions.Expression<global::System.Func<global::GarraRex.Models.Contents.CustomMembershipUser, object>>)(m => m.Address.Phone), "Telefon:", "phone", "address-"));
+                        __builder2.AddContent(37, RenderField(m => m.Address.Phone, "Telefon:", "phone", "address-"));
                         __builder2.AddMarkupContent(38, "\r\n                        ");
-                        __builder2.AddContent(39, RenderField((global::System.Linq.Expressions.Expression<global::System.Func<global::GarraRex.Models.Contents.CustomMembershipUser, object>>)(m => m.Address.Street), "Ulice a číslo popisné:", "street", "address-"));
+                        __builder2.AddContent(39, RenderField(m => m.Address.Street, "Ulice a číslo popisné:", "street", "address-"));
                         __builder2.AddMarkupContent(40, "\r\n                        ");
-                        __builder2.AddContent(41, RenderField((global::System.Linq.Expressions.Expression<global::System.Func<global::GarraRex.Models.Contents.CustomMembershipUser, object>>)(m => m.Address.City), "Město:", "city", "address-"));
+                        __builder2.AddContent(41, RenderField(m => m.Address.City, "Město:", "city", "address-"));
                         __builder2.AddMarkupContent(42, "\r\n                        ");
-                        __builder2.AddContent(43, RenderField((global::System.Linq.Expressions.Expression<global::System.Func<global::GarraRex.Models.Contents.CustomMembershipUser, object>>)(m => m.Address.PostCode), "PSČ:", "postcode", "address-"));
+                        __builder2.AddContent(43, RenderField(m => m.Address.PostCode, "PSČ:", "postcode", "address-"));
                         __builder2.AddMarkupContent(44, "\r\n\r\n                        ");
-                        __builder2.AddContent(45, RenderField((global::System.Linq.Expressions.Expression<global::System.Func<global::GarraRex.Models.Contents.CustomMembershipUser, object>>)(m => m.Address.Company), "Firma:", "company", "address-"));
+                        __builder2.AddContent(45, RenderField(m => m.Address.Company, "Firma:", "company", "address-"));
                         __builder2.AddMarkupContent(46, "\r\n                        ");
-                        __builder2.AddContent(47, RenderField((global::System.Linq.Expressions.Expression<global::System.Func<global::GarraRex.Models.Contents.CustomMembershipUser, object>>)(m => m.IC), "IČ:", "ic", "address-"));
+                        __builder2.AddContent(47, RenderField(m => m.IC, "IČ:", "ic", "address-"));
                         __builder2.AddMarkupContent(48, "\r\n                        ");
-                        __builder2.AddContent(49, RenderField((global::System.Linq.Expressions.Expression<global::System.Func<global::GarraRex.Models.Contents.CustomMembershipUser, object>>)(m => m.DIC), "DIČ:", "dic", "address-"));
+                        __builder2.AddContent(49, RenderField(m => m.DIC, "DIČ:", "dic", "address-"));
                     }));
                     __builder.CloseComponent();
                     __builder.AddMarkupContent(50, "\r\n\r\n                    ");

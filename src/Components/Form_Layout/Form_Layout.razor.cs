@@ -7,7 +7,6 @@ using Develope.Helpers;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using System;
-using System.Threading.Tasks;
 using Blazorise;
 using Develope.Exceptions;
 using Microsoft.AspNetCore.Components.Forms;
