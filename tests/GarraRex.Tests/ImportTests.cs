@@ -25,9 +25,9 @@ public class ImportTests(ShopFactory shop)
         var config = new ShopConfig { SiteName = "base", ModuleKey = "eshop" }.AsActual();
         config.Currencies.Single(it => it.Currency == "EUR").Rate = CustomFrontCurrencyService.EURCurrency.Rate = 20m;
         config.Save();
-        Abf.SaveOrder("J1-000001");
-        Abf.SaveOrder("J1-000002");
-        foreach (var image in new[] { "j1p1.jpg", "j1p1-2.jpg", "j1v1-a.jpg", "j1p2-a.jpg" })   // j1p2-b.jpg is missing
+        Abf.SaveOrder("I2-000001");
+        Abf.SaveOrder("I2-000002");
+        foreach (var image in new[] { "i2p1.jpg", "i2p1-2.jpg", "i2v1-a.jpg", "i2p2-a.jpg" })   // i2p2-b.jpg is missing
             Abf.Write(Path.Combine(shop.Abf, "foto", image));
         var files = shop.DropSet("2_1");
 
@@ -58,10 +58,10 @@ public class ImportTests(ShopFactory shop)
         Assert.Equal(tree("2000000").UUID, tree("2020000").ParentTreeUUID);
         Assert.Equal(["de:Title=Garten", "en:Title=Garden"], ctx.Translations(tree("2000000")).Order());
 
-        var p1 = ctx.Set<Product>().Single(it => it.ImportId == "J1P1");
-        var p2 = ctx.Set<Product>().Single(it => it.ImportId == "J1P2");
-        var v1 = ctx.Set<ProductVariant>().Single(it => it.ImportId == "J1V1");
-        Assert.Equal(("Sekačka", "A-J1P1", "8590000000011", "akce", tree("2010000").UUID), (p1.Title, p1.Code, p1.CodeEan, p1.ProductAction, p1.TreeUUID));
+        var p1 = ctx.Set<Product>().Single(it => it.ImportId == "I2P1");
+        var p2 = ctx.Set<Product>().Single(it => it.ImportId == "I2P2");
+        var v1 = ctx.Set<ProductVariant>().Single(it => it.ImportId == "I2V1");
+        Assert.Equal(("Sekačka", "A-I2P1", "8590000000011", "akce", tree("2010000").UUID), (p1.Title, p1.Code, p1.CodeEan, p1.ProductAction, p1.TreeUUID));
         Assert.Equal<decimal?[]>([0.21m, 105m, 205m, 2.5m, 13m, 0m], [p1.VatRate, p1.Price, p1.PriceWithVat, p1.Weight, p1.Amount, p2.Amount]);
         Assert.Equal((true, false), (p1.Published, p2.Published));
         Assert.Contains("en:Title=Mower", ctx.Translations(p1));
@@ -69,12 +69,12 @@ public class ImportTests(ShopFactory shop)
         Assert.Contains("en:ShortText=Short text", ctx.Translations(p1));
         Assert.DoesNotContain(ctx.Translations(p1), it => it.StartsWith("en:Text="));
         Assert.Equal(["2000000", "2020000"], ctx.GetCategories<Product, Tree>(p1, "catalog").Select(it => it.ImportId).Order());
-        Assert.Equal("/files/shop-images/products/j1p1.jpg", p1.Image);
+        Assert.Equal("/files/shop-images/products/i2p1.jpg", p1.Image);
         Assert.True(File.Exists(Develope.Environment.Current.MapVirtualPath(p1.Image)));
-        Assert.False(File.Exists(Path.Combine(shop.Abf, "foto", "j1p1.jpg")));
+        Assert.False(File.Exists(Path.Combine(shop.Abf, "foto", "i2p1.jpg")));
         string[] gallery(Product p) => ctx.Set<GalleryImage>().Where(it => it.ParentUUID == p.UUID).Select(it => it.Image).AsEnumerable().Select(Path.GetFileName).Order().ToArray();
-        Assert.Equal(["j1p1-2.jpg", "j1v1-a.jpg"], gallery(p1));
-        Assert.Equal(["j1p2-a.jpg"], gallery(p2));
+        Assert.Equal(["i2p1-2.jpg", "i2v1-a.jpg"], gallery(p1));
+        Assert.Equal(["i2p2-a.jpg"], gallery(p2));
         Assert.Equal([("1", "https://example.com/navod.pdf", null), ("2", null, "<p>Záruka</p>")],
             ctx.Set<Document>().Where(it => it.ParentUUID == p1.UUID).OrderBy(it => it.Title).Select(it => ValueTuple.Create(it.Title, it.FileName, it.Text)).ToArray());
 
@@ -85,36 +85,36 @@ public class ImportTests(ShopFactory shop)
         Assert.Equal(Enumerable.Range(101, 9).Select(it => (decimal?)it),
             prices.Where(it => it.ProductUUID == p1.UUID && it.VariantUUID == null && it.Dealer > 0).OrderBy(it => it.Dealer).Select(it => it.Price));
         Assert.Equal(9, prices.Count(it => it.VariantUUID == v1.UUID && it.Dealer > 0));
-        Assert.Equal(["J1P1 -1 VO 90 2099-12-31", "J1P2 -2  50 2099-12-31"], prices.Where(it => it.Dealer < 0)
-            .Select(it => $"{(it.ProductUUID == p1.UUID ? "J1P1" : "J1P2")} {it.Dealer} {it.ActionCode} {it.Price:0.##} {it.ActionTo:yyyy-MM-dd}").Order());
+        Assert.Equal(["I2P1 -1 VO 90 2099-12-31", "I2P2 -2  50 2099-12-31"], prices.Where(it => it.Dealer < 0)
+            .Select(it => $"{(it.ProductUUID == p1.UUID ? "I2P1" : "I2P2")} {it.Dealer} {it.ActionCode} {it.Price:0.##} {it.ActionTo:yyyy-MM-dd}").Order());
 
         var related = ctx.Set<RelatedProduct>().Single(it => it.ProductUUID == p1.UUID);
         Assert.Equal((p2.UUID, "Hadice k sekačce"), (related.RelatedProductUUID, related.Title));
 
-        var parameter = ctx.Set<Parameter>().Single(it => it.ImportId == "J1PAR1");
+        var parameter = ctx.Set<Parameter>().Single(it => it.ImportId == "I2PAR1");
         var value = ctx.Set<ParameterValue>().Single(it => it.ParentUUID == p1.UUID);
         Assert.Equal(["de:Name=Gewicht", "en:Name=Weight"], ctx.Translations(parameter).Order());
         Assert.Equal((parameter.UUID, "2 kg"), (value.ParameterUUID, value.Value));
         Assert.Equal(["de:Value=2 Kilo"], ctx.Translations(value));
 
-        var user = ctx.Set<CustomMembershipUser>().Single(it => it.Email == "j1a@garrarex.test");
+        var user = ctx.Set<CustomMembershipUser>().Single(it => it.Email == "i2a@garrarex.test");
         Assert.Equal(("10_000201", 3, "12345678", "CZ12345678", "Jan"), (user.CisloFirmy, user.Dealer, user.IC, user.DIC, user.FirstName));
         var address = ctx.Set<Address>().Single(it => it.ParentUUID == user.UUID);
-        Assert.Equal(("J1 s.r.o.", "Polní 1", "Brno", "60200", "CZ", "777111222"), (address.Company, address.Street, address.City, address.PostCode, address.Country, address.Phone));
-        Assert.StartsWith("88_", ctx.Set<CustomMembershipUser>().Single(it => it.Email == "j1c@garrarex.test").CisloFirmy);   // no company number: the shop's own
+        Assert.Equal(("I2 s.r.o.", "Polní 1", "Brno", "60200", "CZ", "777111222"), (address.Company, address.Street, address.City, address.PostCode, address.Country, address.Phone));
+        Assert.StartsWith("88_", ctx.Set<CustomMembershipUser>().Single(it => it.Email == "i2c@garrarex.test").CisloFirmy);   // no company number: the shop's own
         await shop.WithServices(async services =>
         {
             var membership = services.GetRequiredService<MembershipService>();
-            Assert.True(await membership.CheckLoginAsync("j1a@garrarex.test", "abc"));
-            Assert.True(await membership.CheckLoginAsync("j1b@garrarex.test", "Silne.Heslo1"));
+            Assert.True(await membership.CheckLoginAsync("i2a@garrarex.test", "abc"));
+            Assert.True(await membership.CheckLoginAsync("i2b@garrarex.test", "Silne.Heslo1"));
         });
 
         var special = ctx.Set<ProductPrice>().Where(it => it.ImportId.StartsWith("10_201_")).ToDictionary(it => it.ImportId);
-        Assert.Equal((p1.UUID, null, 80m), (special["10_201_J1P1"].ProductUUID, special["10_201_J1P1"].VariantUUID, special["10_201_J1P1"].Price.Value));
-        Assert.Equal((p1.UUID, v1.UUID, 70m), (special["10_201_J1V1"].ProductUUID, special["10_201_J1V1"].VariantUUID, special["10_201_J1V1"].Price.Value));
+        Assert.Equal((p1.UUID, null, 80m), (special["10_201_I2P1"].ProductUUID, special["10_201_I2P1"].VariantUUID, special["10_201_I2P1"].Price.Value));
+        Assert.Equal((p1.UUID, v1.UUID, 70m), (special["10_201_I2V1"].ProductUUID, special["10_201_I2V1"].VariantUUID, special["10_201_I2V1"].Price.Value));
 
-        Assert.Equal(OrderService.OrderState_Confirmed, ctx.Set<Order>().Single(it => it.Number == "J1-000001").OrderState);
-        Assert.Equal(OrderService.OrderState_New, ctx.Set<Order>().Single(it => it.Number == "J1-000002").OrderState);
+        Assert.Equal(OrderService.OrderState_Confirmed, ctx.Set<Order>().Single(it => it.Number == "I2-000001").OrderState);
+        Assert.Equal(OrderService.OrderState_New, ctx.Set<Order>().Single(it => it.Number == "I2-000002").OrderState);
     }
 
     [Fact]
