@@ -16,12 +16,12 @@ namespace GarraRex.Tests;
 public class AlertsTests(ShopFactory shop)
 {
     #region Stock alerts
-    /// <summary>An item not in stock (availability "na dotaz"): the product, or with variants its product and the variant.</summary>
+    /// <summary>An item not in stock (availability "neni skladem"): the product, or with variants its product and the variant.</summary>
     private static (Product product, ProductVariant variant) outOfStock(string importId, bool withVariant = false)
     {
         using var ctx = RepositoryDbContext.Create();
-        var product = ctx.Save(new Product { ImportId = importId, Title = "Hlídaný " + importId, Amount = 0, Availability = 3, VatRate = 0.21m, PriceWithVat = 121, Price = 100 });
-        var variant = withVariant ? ctx.Save(new ProductVariant { ProductUUID = product.UUID, ImportId = importId + "V", Title = "Varianta", Amount = 0, Availability = 3 }) : null;
+        var product = ctx.Save(new Product { ImportId = importId, Title = "Hlídaný " + importId, Amount = 0, Availability = (int)GarraRex.Models.AvailabilityEnum.SoldOut, VatRate = 0.21m, PriceWithVat = 121, Price = 100 });
+        var variant = withVariant ? ctx.Save(new ProductVariant { ProductUUID = product.UUID, ImportId = importId + "V", Title = "Varianta", Amount = 0, Availability = (int)GarraRex.Models.AvailabilityEnum.SoldOut }) : null;
         return (product, variant);
     }
 

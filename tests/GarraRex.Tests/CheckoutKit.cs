@@ -87,7 +87,7 @@ public static class Seed
         await v.Get<Develope.Shop.Services.BasketService>().AddToBasketAsync(model.Basket, product.UUID, 1);
         ((GarraRex.Models.CustomOrderModel)model).LocationType = GarraRex.Services.DeliveryLocationType.Czech;
         var deliveries = v.Get<Develope.Shop.Services.OrderDeliveryService>();
-        await deliveries.SelectDelivery(model, 2);
+        await deliveries.SelectDelivery(model, (int)Deliveries.Ceska_posta);
         await deliveries.SelectPayment(model, payment);
         (model.MemberUUID, model.Email) = (memberUUID, code.ToLowerInvariant() + "@example.com");
         (model.Address.Name, model.Address.Surname, model.Address.Street, model.Address.City, model.Address.PostCode, model.Address.Country)
