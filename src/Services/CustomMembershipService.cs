@@ -35,7 +35,6 @@ namespace GarraRex.Services
             var query = repo.Set<CustomMembershipUser>()
                 .Include(it => it.Addresses)
                 .Where(it => it.UUID == UUID);
-            var sql = SqlHelpers.GetSql(query);
             return query.FirstOrDefault();
         }
 

@@ -67,11 +67,6 @@ namespace Develope.Helpers
     {
         public static T CastTo<T>(this object obj) where T : class => obj as T;
     }
-
-    public static class SqlHelpers
-    {
-        public static string GetSql<T>(IQueryable<T> query) => query.ToQueryString();
-    }
 }
 
 namespace Develope.Extensions
