@@ -757,7 +757,7 @@ namespace GarraRex.Services
                         continue;
                     }
 
-                    product.Amount = cards.Where(it => it.Zmena != (int)ZmenaEnum.Delete && it.Zmena != (int)ZmenaEnum.RemoveFromWeb)
+                    product.Amount = cards.Where(it => !isDelete(it.Zmena))
                         .Sum(it => (it.Sum_mnoz.AsNullable ?? 0) - (it.Sum_blok.AsNullable ?? 0));
 
                     ctx.Save(product);
@@ -789,7 +789,7 @@ namespace GarraRex.Services
                         continue;
                     }
 
-                    variant.Amount = cards.Where(it => it.Zmena != (int)ZmenaEnum.Delete && it.Zmena != (int)ZmenaEnum.RemoveFromWeb)
+                    variant.Amount = cards.Where(it => !isDelete(it.Zmena))
                         .Sum(it => (it.Sum_mnoz.AsNullable ?? 0) - (it.Sum_blok.AsNullable ?? 0));
 
                     ctx.Save(variant);
