@@ -476,39 +476,33 @@ namespace GarraRex.Services
             foreach (var doc in docs)
             {
                 var pDoc = ctx.Set<Document>().Where(it => it.ParentUUID == product.UUID && it.Title == doc.Key.ToString()).FirstOrDefault();
-                if (!string.IsNullOrWhiteSpace(doc.Value) || pDoc != null)
+                if (!string.IsNullOrWhiteSpace(doc.Value))
                 {
-                    if (!string.IsNullOrWhiteSpace(doc.Value))
+                    pDoc ??= new Document() { ParentUUID = product.UUID, FolderName = "Products~katalog~Documents", Repository = product.Repository, Title = doc.Key.ToString() };
+                    // A value containing "<" is treated as inline HTML text rather than a
+                    // file reference.
+                    if (doc.Value.Contains("<"))
                     {
-                        pDoc ??= new Document() { ParentUUID = product.UUID, FolderName = "Products~katalog~Documents", Repository = product.Repository, Title = doc.Key.ToString() };
-                        if (!string.IsNullOrWhiteSpace(doc.Value))
+                        pDoc.FileName = null;
+                        pDoc.Text = doc.Value;
+                    }
+                    else
+                    {
+                        // Absolute http and https URLs are stored as given; any other
+                        // value is imported as a local file.
+                        if (doc.Value.ToLower().StartsWith("http://") || doc.Value.ToLower().StartsWith("https://"))
                         {
-                            // A value containing "<" is treated as inline HTML text rather than a
-                            // file reference.
-                            if (doc.Value.Contains("<"))
-                            {
-                                pDoc.FileName = null;
-                                pDoc.Text = doc.Value;
-                            }
-                            else
-                            {
-                                // Absolute http and https URLs are stored as given; any other
-                                // value is imported as a local file.
-                                if (doc.Value.ToLower().StartsWith("http://") || doc.Value.ToLower().StartsWith("https://"))
-                                {
-                                    pDoc.FileName = doc.Value;
-                                }
-                                else
-                                    pDoc.FileName = ImportFile(doc.Value, "products-documents");
-                                pDoc.Text = null;
-                            }
-                            ctx.Save(pDoc);
+                            pDoc.FileName = doc.Value;
                         }
+                        else
+                            pDoc.FileName = ImportFile(doc.Value, "products-documents");
+                        pDoc.Text = null;
                     }
-                    else if (string.IsNullOrWhiteSpace(doc.Value))
-                    {
-                        ctx.DbContext.Remove(pDoc);
-                    }
+                    ctx.Save(pDoc);
+                }
+                else if (pDoc != null)
+                {
+                    ctx.DbContext.Remove(pDoc);
                 }
             }
 
