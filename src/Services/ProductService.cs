@@ -226,9 +226,10 @@ namespace GarraRex.Services;
                     yield return new("video", "Video");
 
             // The action may be stored with surrounding '|' characters (see GetSpecialTrees).
-            if (Actions.ContainsKey(product.ProductAction?.Trim('|') ?? ""))
+            var action = product.ProductAction?.Trim('|') ?? "";
+            if (Actions.ContainsKey(action))
             { // novinky, akce, vyprodej
-                yield return Actions.First(it => it.Key == product.ProductAction!.Trim('|'));
+                yield return Actions.First(it => it.Key == action);
             }
         }
 
