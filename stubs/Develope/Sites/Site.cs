@@ -65,8 +65,7 @@ namespace Develope.Sites
         public IReadOnlyList<Site> GetSites()
         {
             var file = new Site("base").PersistFile;
-            var sites = PersistableStore.ReadAll<Site>(file).Where(it => it?.FullName != null).ToList();
-            return sites;
+            return PersistableStore.ReadAll<Site>(file).Where(it => it?.FullName != null).ToList();
         }
 
         public Site GetSite(string fullName)
